@@ -1,0 +1,151 @@
+using System;
+using System.Text;
+using System.Collections.Specialized;
+using System.Runtime.Serialization;
+
+using DalteNex.Util;
+using DalteNex.VersionControl.SimpleLocal;
+
+namespace DalteNex.VersionControl.PVCS
+{
+	[Serializable]
+	internal class PvcsVersionNumber : IProviderFileVersionNumberOrderable, IProviderFileVersionNumber, ISerializable
+	{
+		public static PvcsVersionNumber Local
+		{
+			get 
+			{
+				return _local;
+			}
+		}
+
+		/// <summary>
+		/// Throws InvalidCastException for a non-PVCS argument, and NullReferenceException for
+		/// null.
+		/// </summary>
+		public override bool Equals(object v)
+		{
+			 PvcsVersionNumber r = (PvcsVersionNumber)v;
+
+			if (r.Ordinal != this.Ordinal)
+				return false;
+
+			return VersionNumber.Equals(this, r);
+		}
+
+		public string VCName
+		{
+			get { return string.Intern("PVCS"); }
+		}
+
+		public override int GetHashCode()
+		{
+			return VersionNumber.GetHashCode(this);
+		}
+
+		public int Ordinal
+		{
+			get { return _idx; }
+		}
+
+		#region Constructor and Serialization
+
+		public PvcsVersionNumber(int index)
+		{
+			_idx = index;
+		}
+
+		private PvcsVersionNumber(SerializationInfo s, StreamingContext context)
+		{
+			_idx = s.GetInt32("idx");
+		}
+
+		public void GetObjectData(SerializationInfo s, StreamingContext context)
+		{
+			s.AddValue("idx", _idx);
+		}
+
+		#endregion
+
+		#region IProviderFileVersionNumber Members
+
+		/// <summary>
+		/// Sentinel for the working copy; IsLocal checks reference identity, so another instance
+		/// with 999999 is not local.
+		/// </summary>
+		private static PvcsVersionNumber _local = new PvcsVersionNumber(999999);
+
+		public override string ToString()
+		{
+			return _idx.ToString();
+		}
+
+		public string Name
+		{
+			get { return _idx.ToString(); }
+		}
+
+		public string FullName
+		{
+			get { return _idx.ToString(); }
+		}
+
+		public bool IsLocal
+		{
+			get { return object.ReferenceEquals(this, _local); }
+		}
+
+		public ProviderFileVersionType VersionType
+		{
+			get { return ProviderFileVersionType.Unknown; }
+		}
+
+		#endregion
+
+		#region Private Members
+
+		private int _idx;
+
+		#endregion
+
+	}
+
+	#region PvcsCommand Class
+
+	internal class PvcsCommand
+	{
+		private string _command;
+
+		public ProviderFileCollection Files = new ProviderFileCollection();
+		public StringCollection Arguments = new StringCollection();
+
+		public PvcsCommand(string command)
+		{
+			_command = command;
+		}
+
+		/// <summary>
+		/// Arguments and paths are joined with single spaces and no quoting, so a path that
+		/// contains spaces splits into several tokens.
+		/// </summary>
+		public string GetCommandLine()
+		{
+			StringBuilder sb = new StringBuilder();
+			
+			sb.AppendFormat("{0}", _command);
+
+			foreach(string str in Arguments)
+			{
+				sb.Append(" " + str);
+			}
+
+			foreach(IProviderFile file in Files)
+			{
+				sb.Append(" " + file.FullName);
+			}
+
+			return sb.ToString();
+		}
+	}
+	#endregion
+}

@@ -1,0 +1,24 @@
+namespace VaultClientOperationsLib
+{
+	//################################################################################
+	//################################################################################
+	internal class CacheMember_CheckOuts : CacheMember
+	{
+		//##############################################################################
+		private VaultClientCheckOutItem[] _checkOuts = new VaultClientCheckOutItem[0];
+		//##############################################################################
+		public CacheMember_CheckOuts(string folder):base(folder)
+		{
+		}
+		//##############################################################################
+		public VaultClientCheckOutItem[] CheckOuts
+		{
+			// The field starts as an empty array, so readers can iterate without a null check
+			// until a setter replaces it.
+			get{return _checkOuts;}
+			// The given array is stored as is, including null, with no copy taken.
+			set{_checkOuts = value;}
+		}
+
+	} // class CacheMember_CheckOuts
+}
