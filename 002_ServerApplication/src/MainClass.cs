@@ -62,7 +62,13 @@ namespace ServerApplication {
 				try {
 					DatabaseUpdate.Update(null, DalteNex.Reports.Main.Configurations, commandLineOptions.allowGui, commandLineOptions.listOnly);
 				} catch (Exception e) {
-					PromptMessage.ShowError("Updating Database", e);
+					if (commandLineOptions.allowGui) {
+						PromptMessage.ShowError("Updating Database", e);
+					} else {
+						// --nogui: no dialog, so an unattended update is not left waiting
+						Log.Write("Updating Database", e);
+						Console.Error.WriteLine("Updating Database: {0}", e.Message);
+					}
 				}
 				return;
 			}

@@ -29,7 +29,7 @@ namespace DalteNex.Data
 			{
 				var line = new string[dataTable.Columns.Count];
 				for (var i = 0; i < line.Length; ++i)
-					line[i] = dataTable.Columns[i].Caption;
+					line[i] = EscapeCsvData(dataTable.Columns[i].Caption);
 
 				// The header uses column captions, not column names.
 				WriteCsvLine(writer, line);
@@ -37,7 +37,7 @@ namespace DalteNex.Data
 				for (var row =0; row < dataTable.Rows.Count; ++row)
 				{
 					for (var i = 0; i < line.Length; ++ i)
-						line[i] = dataTable.Rows[row].ItemArray[i].ToString();
+						line[i] = EscapeCsvData(dataTable.Rows[row].ItemArray[i].ToString());
 						
 					WriteCsvLine(writer, line);
 				}
@@ -55,8 +55,8 @@ namespace DalteNex.Data
 
 		private string EscapeCsvData(string data)
 		{
-			if (data.IndexOf(',') >= 0)
-				return '"' + data + '"';
+			if (data.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+				return '"' + data.Replace("\"", "\"\"") + '"';
 
 			return data;
 		}

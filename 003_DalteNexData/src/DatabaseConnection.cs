@@ -5,7 +5,7 @@ using System.Data;
 using System.Text;
 
 using DalteNex.Util;
-using DalteNex.Util.Processes;
+using static DalteNex.Util.Processes;
 #endregion
 
 namespace DalteNex.Data
@@ -26,9 +26,9 @@ namespace DalteNex.Data
 			var serverVersion = _connectivityProvider.GetServerVersion(_connection);
 			Log.Write(LogLevel.Debug, "Query Provider Server Version: {0}", OdbcProvider.SanitizeConnection(serverVersion));
 
-			// Checked in order: PostgreSQL first, then two SQL Server variants; any other version
-			// string throws.
-			if (serverVersion.IndexOf("PostgreSQL") >= 0)
+			// Checked in order: PostgreSQL (or its psqlODBC driver) first, then two SQL Server
+			// variants; any other version string throws.
+			if (serverVersion.IndexOf("PostgreSQL") >= 0 || serverVersion.IndexOf("psqlodbc") >= 0)
 				_queryProvider = new PostgresProvider();
 			else if (serverVersion.IndexOf("SQL Server") >= 0)
 				_queryProvider = new SqlServerProvider();

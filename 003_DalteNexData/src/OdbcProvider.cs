@@ -51,7 +51,7 @@ namespace DalteNex.Data {
 		}
 
 		public string GetServerVersion(IDbConnection conn) {
-			string ret = ServerVersion(conn);
+			string ret = ServerVersion(conn) + "; " + ((System.Data.Odbc.OdbcConnection) conn).Driver;
 			ret += "; " + SanitizeConnection(_connectionParameters);
 			// Keys are parsed case-insensitively by flag, so "DSN=" and "dsn=" both give the dsn
 			// entry.

@@ -22,6 +22,13 @@ namespace DalteNex.Data
 			return new DatabaseConnection(new OdbcProvider(dsn));
 		}
 		
+		/// <summary>
+		/// E'' keeps the backslash escapes of the base class working when the server has
+		/// standard_conforming_strings on (the default since PostgreSQL 9.1).
+		/// </summary>
+		protected override string quoteAndEscape(string data)
+		{ return 'E' + base.quoteAndEscape(data); }
+
 		public override string CleanUpTableCreates(string query)
 		{
 			query = base.CleanUpTableCreates(query);

@@ -28,7 +28,7 @@ namespace DalteNex.Data
 		{
 			get
 			{
-				if (Product.Current.Stage >= ApplicationStage.Alpha)
+				if (Product.Current.Stage >= VersionStage.Alpha)
 					// seems to work without glitches
 					return 32768;
 

@@ -14,13 +14,16 @@ public interface ITreeNode {
 }
 
 /// <summary>
-/// Bit flags that can be combined; each value is a distinct power of two.
+/// Bit flags that can be combined; each value is a distinct power of two, except Expandable,
+/// which is another name for CanHaveChildren.
 /// </summary>
 [Flags] public enum ITreeNodeFlags {
 	CanHaveChildren		= 1,
 	DefaultExpanded		= 2,
 	Uncheckable			= 4,
 	TabularChildren		= 8,
+	SupportsPath		= 16,
+	Expandable			= CanHaveChildren,
 }
 
 /// <summary>

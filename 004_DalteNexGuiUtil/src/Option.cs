@@ -503,7 +503,7 @@ public class Option
 					SecretRegKey.DeleteValue(RegName, false);
 				else
 				{
-					RegistryUtils.DeleteValue(RegistryRoot.LocalUser, Product.Current.ApplicationKey, RegName);
+					RegistryUtils.DeleteValue(RegistryRoot.CurrentUser, Product.Current.ApplicationKey, RegName);
 					ApplicationRegKey.DeleteValue(RegName, false);
 				}
 			}

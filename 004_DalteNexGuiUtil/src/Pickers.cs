@@ -12,20 +12,18 @@ namespace DalteNex.GuiUtil
 	/// </summary>
 	public class Pickers
 	{
-		[DllImport("ByIQMsUtil.dll")]
-		private static extern int BrowseDirectory(StringBuilder dirPath, string defaultPath, string title, int includeFiles);
-
 		/// <summary>
-		/// Returns null when the native picker returns 0; parent is not passed on to it.
+		/// Returns null when the user cancels.
 		/// </summary>
 		public static string DirectoryChooser(Form parent, string title, string initialPath)
 		{
-			// Capacity 1000 bounds the path the native call can write.
-			StringBuilder dirPath = new StringBuilder(1000);
-			if (BrowseDirectory(dirPath, initialPath, title, 0) == 0)
+			FolderBrowserDialog dirDlg = new FolderBrowserDialog();
+			dirDlg.Description = title;
+			dirDlg.SelectedPath = initialPath;
+			if (dirDlg.ShowDialog(parent) != DialogResult.OK)
 				return null;
 			else
-				return dirPath.ToString();
+				return dirDlg.SelectedPath;
 		}
 
 		/// <summary>

@@ -349,7 +349,7 @@ namespace DalteNex.Reports {
 					if (isNewConfigId) {
 						// ConfigRowsMatch always returns false, so an existing row with this id is
 						// never treated as the same configuration.
-						tupleConfiguration[0] = db.FixKeyCollision((int) tupleConfiguration[0], "CONFIGURATIONS", "config_id", tupleConfiguration, new DatabaseConnection.RowsMatchDelegate(ConfigRowsMatch));
+						tupleConfiguration[0] = config_id = db.FixKeyCollision(config_id, "CONFIGURATIONS", "config_id", tupleConfiguration, new DatabaseConnection.RowsMatchDelegate(ConfigRowsMatch));
 					}
 
 					// save the data!

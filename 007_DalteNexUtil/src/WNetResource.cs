@@ -1,6 +1,7 @@
 namespace DalteNex.Util
 {
 	using System;
+	using System.Runtime.InteropServices;
 
 	/// <summary>
 	/// Display type of a network resource.
@@ -60,5 +61,21 @@ namespace DalteNex.Util
 		Attached = 16,
 		All = Connectable | Container | Attached,
 		Reserved = int.MinValue
+	}
+
+	/// <summary>
+	/// Network resource as returned by WNetEnumResource (mpr.dll).
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+	public class NETRESOURCE
+	{
+		public WNetRscScope Scope;
+		public WNetRscType Type;
+		public WNetRscDisplay DisplayType;
+		public WNetRscUsage Usage;
+		public string LocalName;
+		public string RemoteName;
+		public string Comment;
+		public string Provider;
 	}
 }

@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using System.Xml;
 
 using DalteNex.Util;
-using DalteNex.Forms;
 
 namespace DalteNex.VersionControl
 {

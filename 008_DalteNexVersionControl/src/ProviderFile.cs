@@ -533,8 +533,8 @@ public sealed class ProviderFile: IXmlExportable
 			);
 	}
 
-	public void LoadDifferences(bool moreToCome, IProgressProvider progress) { LoadDifferences(null, moreToCome, progress); }
-	public void LoadDifferences(IProgressProvider progress) { LoadDifferences(null, false, progress); }
+	public void LoadDifferences(bool moreToCome, IProgressProvider progress) { LoadDifferences((ProviderFileVersion)null, moreToCome, progress); }
+	public void LoadDifferences(IProgressProvider progress) { LoadDifferences((ProviderFileVersion)null, false, progress); }
 	public void LoadDifferences(ProviderFileVersion minVersion, IProgressProvider progress) { LoadDifferences(minVersion, false, progress); }
 
 	public void LoadDifferences(ProviderFileVersionCollectionReadOnly versions, bool moreToCome, IProgressProvider progress)

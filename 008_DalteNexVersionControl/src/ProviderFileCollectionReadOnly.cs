@@ -495,7 +495,7 @@ namespace DalteNex.VersionControl
                     Log.Trace ("Commit: Handling unmodified files");
 
                     commitParms.CommitUnmodifiedFiles = false;
-                    if (unchangedBehavior == CommitUnmodifiedFileBehavior.CommitAnyway)
+                    if (unchangedBehavior == CommitUnmodifiedFileBehavior.CommitNormally)
                     {
                         foreach (ProviderFile file in files)
                             if (file.IProviderFile != null && !file.IsLocallyModified(true))

@@ -28,6 +28,10 @@ namespace DalteNex.VersionControl.Perforce
 			: this(connection, args, null)
 			{}
 
+		public PerforceClientStream(PerforceConnection connection, params string[] args)
+			: this(connection, (IList)args, null)
+			{}
+
 		private void StartProcess()
 		{
 			// Reset calls this again to restart the command, so any previous process is disposed

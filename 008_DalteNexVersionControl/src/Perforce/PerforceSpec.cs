@@ -5,9 +5,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Text;
 
-using Interop.SourceSafe.Cls783CD4E4;
 using DalteNex.Util;
-using DalteNex.Forms;
 
 namespace DalteNex.VersionControl.Perforce
 {
@@ -85,6 +83,12 @@ namespace DalteNex.VersionControl.Perforce
 		}
 
 
+		public static PerforceSpec FromCommandOutput(PerforceConnection connection,
+			params string[] args)
+		{
+			return FromCommandOutput(connection, (IList)args);
+		}
+
 		public static PerforceSpec FromCommandOutput(PerforceChunkCollection chunks)
 		{
 
@@ -108,6 +112,11 @@ namespace DalteNex.VersionControl.Perforce
 				throw new Exception("Perforce client error: " +
 					chunks.GetCombinedChunkData());
 			}
+		}
+
+		public PerforceChunkCollection ToCommandStdin(PerforceConnection connection, params string[] args)
+		{
+			return ToCommandStdin(connection, (IList)args);
 		}
 
 		/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using DalteNex.VersionControl.Interfaces;
 using System.Xml.Serialization;
 
 namespace DalteNex.VersionControl.Perforce 

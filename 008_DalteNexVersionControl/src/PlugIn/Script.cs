@@ -6,7 +6,6 @@ using System.Text;
 using System.Xml;
 
 using DalteNex.Util;
-using DalteNex.Forms;
 
 namespace DalteNex.VersionControl.PlugIn
 {
@@ -102,7 +101,7 @@ namespace DalteNex.VersionControl.PlugIn
 
 		///<summary>Runs the script with the provided arguments and puts
 		/// the result in outputPath.</summary>
-		public void Execute(string outputPath, IList argv)
+		public void Execute(string outputPath, params string[] argv)
 		{
 			// The command line is the script path, then the output file path, then the escaped
 			// user arguments. The first two are only quoted, not escaped.
@@ -130,7 +129,7 @@ namespace DalteNex.VersionControl.PlugIn
 		///<summary>Runs the script with the provided arguments, and returns
 		/// the output as a byte stream.
 		///</summary>
-		public Stream ExecuteIntoBytes(IList argv)
+		public Stream ExecuteIntoBytes(params string[] argv)
 		{
 			return File.Open(ExecuteIntoTemporary(argv),
 				FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -139,12 +138,12 @@ namespace DalteNex.VersionControl.PlugIn
 		///<summary>Runs the script with the provided arguments, and returns
 		/// the output as text.
 		///</summary>
-		public PutbackReader ExecuteIntoText(IList argv)
+		public PutbackReader ExecuteIntoText(params string[] argv)
 		{
 			return new PutbackReader(File.OpenText(ExecuteIntoTemporary(argv)));
 		}
 
-		public string ExecuteIntoString(IList argv)
+		public string ExecuteIntoString(params string[] argv)
 		{
 			PutbackReader reader = ExecuteIntoText(argv);
 			string str = reader.ReadToEnd();
@@ -156,7 +155,7 @@ namespace DalteNex.VersionControl.PlugIn
 		///<summary>Runs the script with the provided arguments, and returns
 		/// the output as xml, with insignificant whitespace removed.
 		///</summary>
-		public XmlReader ExecuteIntoXml(IList argv)
+		public XmlReader ExecuteIntoXml(params string[] argv)
 		{
 			XmlTextReader reader = new XmlTextReader(ExecuteIntoTemporary(argv));
 			reader.XmlResolver = null;
@@ -169,7 +168,7 @@ namespace DalteNex.VersionControl.PlugIn
 		/// therefore already be gone, so a caller must finish reading before running another
 		/// script.
 		/// </summary>
-		public string ExecuteIntoTemporary(IList argv)
+		public string ExecuteIntoTemporary(params string[] argv)
 		{
 			TemporaryFiles.DeleteTemporaries();
 			string tempPath = TemporaryFiles.GetTemporaryPath(".plugin");

@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using DalteNex.Util;
 namespace DalteNex.VersionControl.Subversion
 {
+#if false // the enum is built from SvnStatusLocalState.cs, which has the masks the callers use
 	/// <summary>
 	/// Bit values let callers OR states together as a filter; NoFilter (zero) means every line is
 	/// returned.
@@ -26,6 +27,7 @@ namespace DalteNex.VersionControl.Subversion
 		Ignored				    = 0x0200,
 		NotAvailable		    = 0x0400,		//not applicable
 	};
+#endif
 
 	internal class SvnStatus
 	{
