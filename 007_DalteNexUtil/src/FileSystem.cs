@@ -1415,7 +1415,9 @@ namespace DalteNex.Util {
 							StringBuilder rPath = new StringBuilder( 1024 );
 							int length = rPath.Capacity;
 
-							int result = WNetGetConnection( lpStr , rPath , ref length );
+							int result;
+							try { result = WNetGetConnection( lpStr , rPath , ref length ); }
+							catch ( Exception ) { result = -1; }	// no mpr.dll (not Windows): not mapped
 							Log.Write( LogLevel.TRACE , @"MappedDrives({0}) -> [{1}][{2}]" , lpStr , result , rPath );
 
 							if (result == 0) {
@@ -1501,7 +1503,9 @@ namespace DalteNex.Util {
 
 			StringBuilder mapped = new StringBuilder(1024);
 			int mappedLength = mapped.Capacity;
-			int result = WNetGetConnection(driveLetter + @":", mapped, ref mappedLength);
+			int result;
+			try { result = WNetGetConnection(driveLetter + @":", mapped, ref mappedLength); }
+			catch (Exception) { result = -1; }	// no mpr.dll (not Windows): not mapped
 			Log.Write( LogLevel.TRACE , @"WNetGetConnection({0}) -> [{1}][{2}]" , driveLetter + @":" , result , mapped );
 
 			// The cache is written before the result is known, so a failed lookup is also cached,
@@ -1522,7 +1526,9 @@ namespace DalteNex.Util {
 			ArrayList nets = null;
 
 			IntPtr handle;
-			int result = WNetOpenEnum( WNetRscScope.Connected , WNetRscType.Any , WNetRscUsage.Any , null , out handle );
+			int result;
+			try { result = WNetOpenEnum( WNetRscScope.Connected , WNetRscType.Any , WNetRscUsage.Any , null , out handle ); }
+			catch ( Exception ) { result = -1; handle = IntPtr.Zero; }	// no mpr.dll (not Windows): no resources
 			if ( result != 0 )
 			{
 				Log.Trace( @"WNetOpenEnum failed" );

@@ -205,7 +205,7 @@ namespace DalteNex.Util {
 			c.Add(String.Format("Command-Line: {0}", CommandLine));
 			c.Add(String.Format("Machine Name: {0}", MachineName));
 			c.Add(String.Format("User Name: {0} / {1}", UserName, UserDomainName));
-			c.Add(String.Format(" ByIQ Directory: {0}", Product.GetByIQDataDirectory(false)));
+			c.Add(String.Format(" ByIQ Directory: {0}", Product.GetPriraTroDataDirectory(false)));
 			c.Add(String.Format("    Install Directory: {0}", Product.Current.InstallationDirectory));
 			c.Add(String.Format("  Temporary Directory: {0}", FileSystem.GetParentPath(TemporaryFiles.GetTemporaryPath("ext"))));
 			c.Add(String.Format("Time (GMT): {0}", DateTime.UtcNow));

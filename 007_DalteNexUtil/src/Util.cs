@@ -91,7 +91,12 @@ namespace DalteNex.Util
                 StringBuilder sb = new StringBuilder(maxLength);
                 // A module handle of 0 asks for the path of the running executable. The return
                 // value is not checked, so a path longer than the buffer comes back cut short.
-                GetModuleFileName(0, sb, maxLength);
+                try { GetModuleFileName(0, sb, maxLength); }
+                catch (Exception) // no kernel32 (not Windows): the entry assembly is the running program
+                {
+                    System.Reflection.Assembly entry = System.Reflection.Assembly.GetEntryAssembly();
+                    sb.Append(entry != null ? entry.Location : Environment.GetCommandLineArgs()[0]);
+                }
                 return new FileInfo(sb.ToString());
             }
 		}

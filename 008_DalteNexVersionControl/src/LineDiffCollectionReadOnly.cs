@@ -317,7 +317,12 @@ public class LineDiffCollectionReadOnly : System.Collections.ReadOnlyCollectionB
                     continue;
 
                 if (type == 'a')
+                {
                     d.oldLineEnd = -1;
+                    // Likewise for "a" the old-side number names the line after which the
+                    // addition sits, so "4a5" lines up with old line 5.
+                    d.oldLineStart++;
+                }
                 else if (type == 'd')
                 {
                     d.newLineEnd = -1;

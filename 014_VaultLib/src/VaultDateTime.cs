@@ -47,6 +47,34 @@ namespace VaultLib
 			_dt = dt;
 		}
 
+		/// <summary>
+		/// A local date at midnight.
+		/// </summary>
+		public VaultDateTime(int year, int month, int day)
+		{
+			_kind = LocalKind;
+			_dt = new DateTime(year, month, day);
+		}
+
+		/// <summary>
+		/// Takes UTC ticks, as the binary Write methods store them (Ticks, ToUniversalDateTime).
+		/// </summary>
+		public VaultDateTime(long utcTicks)
+		{
+			_kind = UtcKind;
+			_dt = new DateTime(utcTicks);
+		}
+
+		public static implicit operator DateTime(VaultDateTime vdt)
+		{
+			return vdt._dt;
+		}
+
+		public static implicit operator VaultDateTime(DateTime dt)
+		{
+			return new VaultDateTime(dt, (dt.Kind == DateTimeKind.Utc) ? UtcKind : LocalKind);
+		}
+
 		//---METHODS---------------------------------------------------------------------------------------------------//
 		public DateTime GetDateTime() { return _dt; }
 

@@ -211,7 +211,7 @@ namespace DalteNex.Util.DataStore {
         
         private ClientXmlReader AskServer(StringHash query) {
             HttpWebResponse response = Web.PostWebPage(_serverUrl, query);
-            StreamReader responseStream = Web.ReadResponseAsText(response);
+            TextReader responseStream = Web.ReadResponseAsText(response);
             // The whole response is read into memory and the HTTP response closed before parsing,
             // so callers never hold a connection open.
             string responseString = responseStream.ReadToEnd();

@@ -1,0 +1,7 @@
+namespace VaultLib
+{
+	public enum UserAuthType
+	{
+		Vault = 0
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace VaultLib
+{
+	[Serializable()]
+	public class VaultRequestAddFolder : VaultRequestItem
+	{
+		public VaultRequestAddFolder()
+		{
+			_mtType = 5;
+		}
+	}
+}

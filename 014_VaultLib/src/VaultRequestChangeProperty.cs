@@ -1,0 +1,13 @@
+using System;
+
+namespace VaultLib
+{
+	[Serializable()]
+	public class VaultRequestChangeProperty : VaultRequestItem
+	{
+		public VaultRequestChangeProperty()
+		{
+			_mtType = 22;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace VaultLib
+{
+	[Serializable()]
+	public class VaultRequestDelete : VaultRequestItem
+	{
+		public VaultRequestDelete()
+		{
+			_mtType = 9;
+		}
+	}
+}

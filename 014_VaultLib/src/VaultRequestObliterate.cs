@@ -1,0 +1,13 @@
+using System;
+
+namespace VaultLib
+{
+	[Serializable()]
+	public class VaultRequestObliterate : VaultRequestItem
+	{
+		public VaultRequestObliterate()
+		{
+			_mtType = 17;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace VaultLib
+{
+	[Serializable()]
+	public class VaultRequestShareBranch : VaultRequestBranch
+	{
+		public VaultRequestShareBranch()
+		{
+			_mtType = 21;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace VaultLib
+{
+	[Serializable()]
+	public class VaultRequestSystemDelete : VaultRequestItem
+	{
+		public VaultRequestSystemDelete()
+		{
+			_mtType = 26;
+		}
+	}
+}

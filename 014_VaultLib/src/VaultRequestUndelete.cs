@@ -1,0 +1,13 @@
+using System;
+
+namespace VaultLib
+{
+	[Serializable()]
+	public class VaultRequestUndelete : VaultRequestItem
+	{
+		public VaultRequestUndelete()
+		{
+			_mtType = 16;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace VaultLib
+{
+	public enum VaultWatcherType
+	{
+		AllChanges = 0
+	}
+}
