@@ -307,6 +307,43 @@ namespace VCDiff {
 			while ((dataBytes[position + dataLength - 1] & VCDiffCodeTable.MoreFlag) == VCDiffCodeTable.MoreFlag);
 			return true;
 		}
+
+		/// <summary>
+		/// Encode a number into a new array, seven bits a byte with the most significant first
+		/// and MoreFlag on every byte but the last. Returns false if it needs more than
+		/// EncodeMaxBytes bytes
+		/// </summary>
+		public static bool EncodeNumber (ulong number, out uint dataLength, out byte[] dataBytes)
+		{
+			dataBytes = new byte[EncodeMaxBytes];
+			return EncodeNumber (number, out dataLength, dataBytes, 0);
+		}
+
+		/// <summary>
+		/// Encode a number into a given buffer at a given position
+		/// </summary>
+		public static bool EncodeNumber (ulong number, out uint dataLength, byte[] dataBytes, ulong position)
+		{
+			dataLength = 1;
+			for (ulong rest = number >> 7; rest > 0; rest >>= 7) {
+				dataLength++;
+			}
+			if (dataLength > EncodeMaxBytes) {
+				dataLength = 0;
+				return false;
+			}
+
+			// Fill from the last byte backwards, the low seven bits first
+			for (uint loop = dataLength; loop > 0; loop--) {
+				byte data = (byte)(number & 127);
+				if (loop < dataLength) {
+					data |= VCDiffCodeTable.MoreFlag;
+				}
+				dataBytes[position + loop - 1] = data;
+				number >>= 7;
+			}
+			return true;
+		}
 	}
 
 	/// <summary>
@@ -730,7 +767,7 @@ namespace VCDiff {
 
 			// Get the running CRC...
 			if (!_turnoffCRC) {
-				CRCEngine.Compute (WindowBuffer, Window.SourceSize, Window.TargetWinSize, ref targetCRC);
+				VCDiff.CRCEngine.Compute (WindowBuffer, Window.SourceSize, Window.TargetWinSize, ref targetCRC);
 			}
 
 			// Write the data back into the file, perhaps with a checksum...

@@ -1903,6 +1903,10 @@ namespace DalteNex.VersionControl
                 // product settings or registered classes are not reflected.
                 if (_iProviderCache == null)
                 {
+                    // One instance of each IProvider class in the assemblies registered with
+                    // Introspection.AddAssembly.
+                    if (_iProviderClasses.Count == 0)
+                        _iProviderClasses.AddRange(Introspection.GetConstructedClassesByInterface(typeof(IProvider)));
                     ArrayList ret = new ArrayList();
                     foreach (IProvider ip in _iProviderClasses)
                     {

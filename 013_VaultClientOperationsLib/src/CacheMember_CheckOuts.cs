@@ -5,13 +5,13 @@ namespace VaultClientOperationsLib
 	internal class CacheMember_CheckOuts : CacheMember
 	{
 		//##############################################################################
-		private VaultClientCheckOutItem[] _checkOuts = new VaultClientCheckOutItem[0];
+		private VaultLib.VaultCheckOutItem[] _checkOuts = new VaultLib.VaultCheckOutItem[0];
 		//##############################################################################
 		public CacheMember_CheckOuts(string folder):base(folder)
 		{
 		}
 		//##############################################################################
-		public VaultClientCheckOutItem[] CheckOuts
+		public VaultLib.VaultCheckOutItem[] CheckOuts
 		{
 			// The field starts as an empty array, so readers can iterate without a null check
 			// until a setter replaces it.

@@ -669,7 +669,7 @@ namespace VaultClientOperationsLib
 		/// <summary>
 		/// Writes a downloaded file to a disk path outside any working folder. The delta is applied
 		/// without a reference file, and the existing target is replaced only when it is absent or
-		/// merge is DontMerge.
+		/// merge is OverwriteWorkingCopy.
 		/// </summary>
 		private void ProcessFile_NonWorkingFolder( string tempFile, VaultClientFile file, VaultResponseGetFile response, string ancestorFullPath, string ancestorDiskPath, SetFileTimeType setFileTime, MakeWritableType makeWritable, MergeType merge, OverwritePrompt PromptData )
 		{
@@ -753,9 +753,9 @@ namespace VaultClientOperationsLib
 				PromptData.DoPrompt( null, file, tempDiskFilename, finalTargetFilename, ref merge );
 			}
 
-			// When the target exists and merge is anything other than DontMerge, the target is
+			// When the target exists and merge is anything other than OverwriteWorkingCopy, the target is
 			// left untouched, but both temp files are still deleted.
-			if ( !System.IO.File.Exists(tempDiskFilename) || (merge == MergeType.DontMerge) )
+			if ( !System.IO.File.Exists(tempDiskFilename) || (merge == MergeType.OverwriteWorkingCopy) )
 			{
 				if ( System.IO.File.Exists(tempDiskFilename) )
 				{
@@ -936,7 +936,7 @@ namespace VaultClientOperationsLib
 								string checkedOutLocation = string.Empty;
 								WorkingFolderFileStatus status = folder.GetStatus( file, ref hasDoneWrong, ref checkedOutByOtherUserOnThisMachine, ref checkedOutLocation);
 
-                                if ( status == WorkingFolderFileStatus.OK )
+                                if ( status == WorkingFolderFileStatus.None )
 								{
 									// If this file is checked out to my local user on this machine, and is not read-only,
 									// then just leave it alone.

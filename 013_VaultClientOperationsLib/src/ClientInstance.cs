@@ -755,7 +755,7 @@ namespace VaultClientOperationsLib
 						WorkingFolder folder = GetWorkingFolder(dir, false);
 						// Unless deletion is forced, a file is deleted only when its last write
 						// time still equals the recorded date. A file changed locally is kept.
-						if(performDeletions == PerformDeletionsType.DeleteWorkingCopyWithoutQuestions
+						if(performDeletions == PerformDeletionsType.RemoveWorkingCopy
 							|| file.LastModificationDate == File.GetLastWriteTime(file.DiskPath))
 						{
 							folder.DeleteFile(Path.GetFileName(file.DiskPath), file.ID);
@@ -935,9 +935,9 @@ namespace VaultClientOperationsLib
 			lock(_checkedOutFileChangeSetItemsLock)
 			{
 				_checkedOutFileChangeSetItems.Clear();
-				foreach(VaultClientCheckOutItem checkedOutItem in _treeCache.CheckOuts)
+				foreach(VaultCheckOutItem checkedOutItem in _treeCache.CheckOuts)
 				{
-					foreach(VaultClientCheckOutUser checkedOutUser in checkedOutItem.CheckOutUsers)
+					foreach(VaultCheckOutUser checkedOutUser in checkedOutItem.CheckOutUsers)
 					{
 						if(string.Compare(checkedOutUser.Name, _connection.Username, true) == 0
 							&& string.Compare(checkedOutUser.Hostname, VaultConnection.MachineID, true) == 0)

@@ -22,13 +22,13 @@ namespace VaultClientOperationsLib
 			switch (strEOL)
 			{
 				case "\r\n":
-					return (RepositoryOptions.CrLf);
+					return (VaultEOLForm.CRLF);
 				case "\n":
-					return (RepositoryOptions.Lf);
+					return (VaultEOLForm.LF);
 				case "\r":
-					return (RepositoryOptions.Cr);
+					return (VaultEOLForm.CR);
 				default:
-					return (RepositoryOptions.Unknown);
+					return (VaultEOLForm.None);
 			}
 		}
 
@@ -52,16 +52,16 @@ namespace VaultClientOperationsLib
 			string strNewLine = "";
 
 			//determine what the end of line should look like at the output
-			if (EOLout == RepositoryOptions.CrLf)
+			if (EOLout == VaultEOLForm.CRLF)
 			{
 				strNewLine += '\r';
 				strNewLine += '\n';
 			}
-			else if (EOLout == RepositoryOptions.Cr)
+			else if (EOLout == VaultEOLForm.CR)
 			{
 				strNewLine += '\r';
 			}
-			else if (EOLout == RepositoryOptions.Lf)
+			else if (EOLout == VaultEOLForm.LF)
 			{
 				strNewLine += '\n';
 			}
@@ -89,7 +89,7 @@ namespace VaultClientOperationsLib
 				{
 					// A lone LF is converted only when the input type is Lf. Otherwise it is
 					// copied, so mixed endings stay as they are.
-					if (EOLin == RepositoryOptions.Lf)
+					if (EOLin == VaultEOLForm.LF)
 					{
 						sw.Write(strNewLine);
 					}
@@ -102,13 +102,13 @@ namespace VaultClientOperationsLib
 				{
 					// A CR counts as a CrLf ending only when an LF follows it. A bare CR in a CrLf
 					// file is copied unchanged.
-					if ((EOLin == RepositoryOptions.CrLf) && (sr.Peek() == '\n'))
+					if ((EOLin == VaultEOLForm.CRLF) && (sr.Peek() == '\n'))
 					{
 						sw.Write(strNewLine);
 						bSkipChar = true;
 						continue;
 					}
-					else if (EOLin == RepositoryOptions.Cr)
+					else if (EOLin == VaultEOLForm.CR)
 					{
 						sw.Write(strNewLine);
 					}
@@ -154,23 +154,23 @@ namespace VaultClientOperationsLib
 				ExpandKeywords = false;
 
 			//There are two cases that call for changing the eol of the text file.
-			//Case 1: EOL is not RepositoryOptions.Auto, but EOLin doesn't match EOLout.
-			//Case 2: EOL is RepositoryOptions.Auto and the native EOL doesn't match EOLout,
+			//Case 1: EOL is not VaultEOLForm.Native, but EOLin doesn't match EOLout.
+			//Case 2: EOL is VaultEOLForm.Native and the native EOL doesn't match EOLout,
 			//	or the working folder options override the native EOL.
-			if (EOLin != RepositoryOptions.Unknown)
+			if (EOLin != VaultEOLForm.None)
 			{
 				int nativeEOL = ci.NativeEOL;
 				// For example, Auto input with a native CrLf and a target of Lf needs a change. So
 				// does Auto input when the working folder overrides the native ending.
-				if (((EOLin == RepositoryOptions.Auto) &&
+				if (((EOLin == VaultEOLForm.Native) &&
 						(nativeEOL != EOLout))
-					|| ((EOLin != RepositoryOptions.Auto) &&
+					|| ((EOLin != VaultEOLForm.Native) &&
 						(EOLin != EOLout))
-					|| ((EOLin == RepositoryOptions.Auto) && (ci.WorkingFolderOptions.OverrideNativeEOL > RepositoryOptions.Auto)))
+					|| ((EOLin == VaultEOLForm.Native) && (ci.WorkingFolderOptions.OverrideNativeEOL > VaultEOLForm.Native)))
 				{
 					// Auto is replaced by the override value, so the parser below sees a concrete
 					// input type.
-					if ((EOLin == RepositoryOptions.Auto) && (ci.WorkingFolderOptions.OverrideNativeEOL > RepositoryOptions.Auto))
+					if ((EOLin == VaultEOLForm.Native) && (ci.WorkingFolderOptions.OverrideNativeEOL > VaultEOLForm.Native))
 						EOLin = ci.WorkingFolderOptions.OverrideNativeEOL;
 					bChg = true;
 				}
@@ -219,16 +219,16 @@ namespace VaultClientOperationsLib
 			string strEOLout = "";
 
 			//determine what the end of line should look like at the output
-			if (EOLout == RepositoryOptions.CrLf)
+			if (EOLout == VaultEOLForm.CRLF)
 			{
 				strEOLout += '\r';
 				strEOLout += '\n';
 			}
-			else if (EOLout == RepositoryOptions.Cr)
+			else if (EOLout == VaultEOLForm.CR)
 			{
 				strEOLout += '\r';
 			}
-			else if (EOLout == RepositoryOptions.Lf)
+			else if (EOLout == VaultEOLForm.LF)
 			{
 				strEOLout += '\n';
 			}
@@ -280,12 +280,12 @@ namespace VaultClientOperationsLib
 
 						if (bChg == true)
 						{
-							if (EOLin == RepositoryOptions.CrLf && (sr.Peek() == '\n'))
+							if (EOLin == VaultEOLForm.CRLF && (sr.Peek() == '\n'))
 							{
 								sw.Write(strEOLout);
 								bSkipChar = true;
 							}
-							else if (EOLin == RepositoryOptions.Cr)
+							else if (EOLin == VaultEOLForm.CR)
 							{
 								sw.Write(strEOLout);
 							}
@@ -337,7 +337,7 @@ namespace VaultClientOperationsLib
 
 						if (bChg == true)
 						{
-							if (EOLin == RepositoryOptions.Lf)
+							if (EOLin == VaultEOLForm.LF)
 							{
 								sw.Write(strEOLout);
 							}

@@ -26,7 +26,8 @@ namespace VaultClientOperationsLib
    {
       Replace,
       Leave,
-      Delete
+      Delete,
+      Unspecified
    }
    /// <summary>
    /// Chooses which working files are left writable after a retrieval; the first option keeps

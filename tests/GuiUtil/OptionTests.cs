@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Linq;
 using Microsoft.Win32;
 using DalteNex.GuiUtil;
 using DalteNex.Util;
@@ -17,21 +18,26 @@ namespace DalteNex.Tests.GuiUtil
             [Secret] public string Password = "none";
         }
 
-        private static RegistryKey AppKey()
-        {
-            return Registry.CurrentUser.CreateSubKey(@"Software\PriraTro, LLC\" + Product.Current.Name);
-        }
+        // Mono's registry invalidates every open handle to a key when any other handle to the same
+        // key is closed, so these handles, like Option's own, are opened once and never closed.
+        private static readonly RegistryKey App = Registry.CurrentUser.CreateSubKey(@"Software\PriraTro, LLC\" + Product.Current.Name);
+        private static RegistryKey secretKey;
 
-        // The value stored under the hashed name in whichever secret key Option chose.
-        private static string SecretStored(Option option)
+        // The key that holds the value stored under the hashed name of a saved secret option.
+        private static RegistryKey SecretKey(Option option)
         {
             string name = Parse.FromGuid(Hashing.MD5(option.FullName));
-            using (RegistryKey policies = Registry.CurrentUser.CreateSubKey(@"Software\Policies\Microsoft"))
+            if (secretKey == null)
+            {
+                RegistryKey policies = Registry.CurrentUser.CreateSubKey(@"Software\Policies\Microsoft");
                 foreach (string sub in policies.GetSubKeyNames())
-                    using (RegistryKey key = policies.OpenSubKey(sub))
-                        if (key.GetValue(name) != null)
-                            return key.GetValue(name).ToString();
-            return null;
+                {
+                    RegistryKey key = policies.OpenSubKey(sub, true);
+                    if (key.GetValue(name) != null)
+                        secretKey = key;
+                }
+            }
+            return secretKey;
         }
 
         [Fact]
@@ -56,16 +62,12 @@ namespace DalteNex.Tests.GuiUtil
             }
 
             Assert.Equal(42, loaded.Count);
-            Assert.Equal(new string[] { "a", "b c" }, new[] { loaded.Names[0], loaded.Names[1] });
+            Assert.Equal(new string[] { "a", "b c" }, loaded.Names.Cast<string>());
             Assert.Equal("1", loaded.Table["x"]);
             Assert.Equal("hunter2", loaded.Password);
-            using (RegistryKey app = AppKey())
-            {
-                Assert.Equal("42", app.GetValue(typeof(SampleSet).FullName + ".Count"));
-                Assert.Null(app.GetValue(secret.FullName));
-            }
-            string sealedText = SecretStored(secret);
-            Assert.NotNull(sealedText);
+            Assert.Equal("42", App.GetValue(typeof(SampleSet).FullName + ".Count"));
+            Assert.Null(App.GetValue(secret.FullName));
+            string sealedText = (string)SecretKey(secret).GetValue(Parse.FromGuid(Hashing.MD5(secret.FullName)));
             Assert.DoesNotContain("hunter2", sealedText);
         }
 
@@ -77,17 +79,11 @@ namespace DalteNex.Tests.GuiUtil
             Option secret = new Option("Password", null, set, "Password");
             set.Password = "hunter2";
             secret.Save();
-            string sealedText = SecretStored(secret);
-            // Changing one nibble letter breaks the envelope's hash.
-            string tampered = sealedText.Substring(0, sealedText.Length - 1) + (sealedText.EndsWith("Y") ? "F" : "Y");
-            using (RegistryKey app = AppKey())
-                app.SetValue(count.FullName, "not a number");
             string name = Parse.FromGuid(Hashing.MD5(secret.FullName));
-            using (RegistryKey policies = Registry.CurrentUser.CreateSubKey(@"Software\Policies\Microsoft"))
-                foreach (string sub in policies.GetSubKeyNames())
-                    using (RegistryKey key = policies.OpenSubKey(sub, true))
-                        if (key.GetValue(name) != null)
-                            key.SetValue(name, tampered);
+            string sealedText = (string)SecretKey(secret).GetValue(name);
+            // Changing one nibble letter breaks the envelope's hash.
+            SecretKey(secret).SetValue(name, sealedText.Substring(0, sealedText.Length - 1) + (sealedText.EndsWith("Y") ? "F" : "Y"));
+            App.SetValue(count.FullName, "not a number");
 
             set.Count = 7;
             count.Load();
@@ -95,9 +91,8 @@ namespace DalteNex.Tests.GuiUtil
 
             Assert.Equal(3, set.Count);
             Assert.Equal("none", set.Password);
-            using (RegistryKey app = AppKey())
-                Assert.Null(app.GetValue(count.FullName));
-            Assert.Null(SecretStored(secret));
+            Assert.Null(App.GetValue(count.FullName));
+            Assert.Null(SecretKey(secret).GetValue(name));
         }
 
         [Fact]
@@ -106,8 +101,7 @@ namespace DalteNex.Tests.GuiUtil
             string widthsName = typeof(SmartFormOptions).FullName + ".SavedWidths";
             StringHash stored = new StringHash();
             stored["Form1"] = "500";
-            using (RegistryKey app = AppKey())
-                app.SetValue(widthsName, stored.ToSerializableString());
+            App.SetValue(widthsName, stored.ToSerializableString());
 
             Options.Load();
             SmartFormOptions set = (SmartFormOptions)Options.GetOptionSet(typeof(SmartFormOptions));
@@ -116,8 +110,7 @@ namespace DalteNex.Tests.GuiUtil
 
             set.SavedWidths["Form1"] = "640";
             Options.Save();
-            using (RegistryKey app = AppKey())
-                Assert.Equal("640", StringHash.FromSerializableString((string)app.GetValue(widthsName))["Form1"]);
+            Assert.Equal("640", StringHash.FromSerializableString((string)App.GetValue(widthsName))["Form1"]);
         }
     }
 }

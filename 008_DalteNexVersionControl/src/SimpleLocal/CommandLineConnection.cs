@@ -90,11 +90,20 @@ namespace DalteNex.VersionControl.SimpleLocal {
     private void RunCommand(string cmd, string wd, StringHash environmentVariables) {
       // /c makes cmd.exe run the user's script and then exit. The values are passed only as
       // environment variables, so the script must use %COMMENT%, %PATHS%, %LOCALFILE% or
-      // %OUTPUTPATH%.
+      // %OUTPUTPATH%. Where there is no cmd.exe, /bin/sh -c runs the script, after %NAME% is
+      // expanded the way cmd.exe does it.
+      string shell = "cmd";
       cmd = @"/c " + cmd;
+      if (Path.DirectorySeparatorChar == '/') {
+        shell = "/bin/sh";
+        foreach (StringHash.Pair pair in environmentVariables) {
+          cmd = cmd.Replace("%" + pair.Key + "%", pair.Value);
+        }
+        cmd = "-c '" + cmd.Substring(3).Replace("'", "'\\''") + "'";
+      }
 
-      Log.Write(LogLevel.Debug, "Running external command: cmd {0}", cmd);
-      using (ProcessStream process = new ProcessStream("cmd", cmd, false, false, true)) {
+      Log.Write(LogLevel.Debug, "Running external command: {0} {1}", shell, cmd);
+      using (ProcessStream process = new ProcessStream(shell, cmd, false, false, true)) {
 
         if (wd != null) {
           process.WorkingDirectory = wd;

@@ -52,9 +52,9 @@ namespace DalteNex.VersionControl.SimpleLocal {
 
 		public string MapLocalPathToServerPath (string localPath) {
 			// The reverse mapping strips trailing slashes, so "C:\" maps to "/C:" and round-trips
-			// back to "C:\".
+			// back to "C:\". A Unix root "/" keeps "//", which maps back to "/".
 			string serverPath = '/' + localPath.Replace('\\', '/');
-			while (serverPath.EndsWith("/")) {
+			while (serverPath.Length > 2 && serverPath.EndsWith("/")) {
 				serverPath = serverPath.Substring (0, serverPath.Length-1);
 			}
 			return serverPath;

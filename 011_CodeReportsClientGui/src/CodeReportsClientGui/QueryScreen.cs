@@ -123,6 +123,9 @@ namespace CodeReportsClientGui
         {
             try
             {
+                // The product, the user options and the saved configurations, as for the server
+                // application.
+                DalteNex.Reports.Main.Init();
                 Log.LogFilePath = @"c:\TorsaNorLog.txt";
                 // Logging is set up first so that command-line parse errors and startup failures
                 // are recorded.
@@ -248,7 +251,7 @@ namespace CodeReportsClientGui
                     // connection is opened.
                     Close();
                     Application.Exit();
-                    return;
+                    throw new ApplicationException("No Database");
                 }
             }
 
@@ -257,7 +260,7 @@ namespace CodeReportsClientGui
             {
                 Close();
                 Application.Exit();
-                return;
+                throw new ApplicationException("No Database");
             }
 
             this.Init();
@@ -770,6 +773,7 @@ namespace CodeReportsClientGui
                 else
                 {
                     MessageBox.Show(this, "Internal Error: Unknown data source type", "Internal Error");
+                    return;
                 }
 
                 string[] exporterNames = DataExport.DataExporterNames;
