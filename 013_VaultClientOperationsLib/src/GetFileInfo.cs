@@ -30,16 +30,6 @@ namespace VaultClientOperationsLib
 	}
 
 	/// <summary>
-	/// A file on disk in a working folder that the working folder does not manage yet.
-	/// </summary>
-	internal class UnknownFile
-	{
-		public VaultClientFile file;
-		public string diskpath;
-		public string workingfolderpath;
-	}
-
-	/// <summary>
 	/// A baseline version held in a working folder's hidden folder.
 	/// </summary>
 	public class CachedObjectVersionInfo
