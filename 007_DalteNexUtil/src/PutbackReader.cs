@@ -10,7 +10,7 @@ namespace DalteNex.Util
 	/// pushed back in front of a, and text queued with Append is served after the underlying reader
 	/// runs dry.
 	/// </summary>
-	public class PutbackReader
+	public class PutbackReader : IDisposable
 	{
 		private const int bufferMultiple = 16384;
 
@@ -31,6 +31,11 @@ namespace DalteNex.Util
 		{
 			_reader = target;
 			eof = false;
+		}
+
+		public void Dispose()
+		{
+			Close();
 		}
 
 		public void Close ()

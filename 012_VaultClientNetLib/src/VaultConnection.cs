@@ -93,10 +93,6 @@ namespace VaultClientNetLib {
 			get { return _username; }
 		}
 
-		public string Url {
-			get { return _url; }
-		}
-
 		public bool Connected {
 			get { return _service != null; }
 		}
@@ -114,16 +110,6 @@ namespace VaultClientNetLib {
 			_service = service;
 			_url = url.TrimEnd('/');
 			_username = username;
-		}
-
-		public void Logout() {
-			if (_service != null) {
-				try {
-					_service.Logout();
-				} finally {
-					_service = null;
-				}
-			}
 		}
 
 		public void Abort() {
@@ -284,16 +270,16 @@ namespace VaultClientNetLib {
 		}
 
 		public int BeginTx_VSSImport(int repID, DateTime importDate, int importUserID, ref VaultRequestItem[] requests, ref string txID, string comment) {
-			return Service.BeginTx_VSSImport(repID, new VaultDateTime(importDate), importUserID, ref requests, ref txID, comment);
+			return Service.BeginTx_VSSImport(repID, importDate, importUserID, ref requests, ref txID, comment);
 		}
 
 		/// <summary>
 		/// commit 1 commits, 0 rolls back. revID and txDate receive the new revision and its time.
 		/// </summary>
 		public int EndTx(string txID, ref long revID, ref VaultResponseItem[] responses, int commit, ref DateTime txDate) {
-			VaultDateTime serverDate = new VaultDateTime(txDate);
+			VaultDateTime serverDate = txDate;
 			int ret = Service.EndTx(txID, ref revID, ref responses, commit, ref serverDate);
-			if (serverDate != null) {
+			if ((object)serverDate != null) {
 				txDate = serverDate;
 			}
 			return ret;

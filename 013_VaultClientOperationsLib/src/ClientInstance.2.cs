@@ -726,7 +726,10 @@ namespace VaultClientOperationsLib
 				differ.SetTarget( foundFileStream );
 				differ.SetSource();
 				differ.SetDelta( deltaFileStream );
-				differ.Apply();
+				if ( !differ.Apply() )
+				{
+					throw new VCDiffException( differ.ErrorMessage );
+				}
 			}
 			finally
 			{
@@ -1107,7 +1110,7 @@ namespace VaultClientOperationsLib
 
             // Files returned here are built again with bIsRetry true, and their infos are appended
             // after the others.
-            GetFileInfo[] unknownFileDownloadAttempts = ResolveUnknownFiles((UnknownFile[]) unknownFiles.ToArray(typeof(UnknownFile)));
+            VaultClientFile[] unknownFileDownloadAttempts = ResolveUnknownFiles((UnknownFile[]) unknownFiles.ToArray(typeof(UnknownFile)));
             if (unknownFileDownloadAttempts.Length > 0)
             {
                 GetFileInfo[] unknownFileGetInfo = CreateGetFileRequests(unknownFileDownloadAttempts, forceLatest, forceDisplayVersion, dontCheckWorkingFolders, makeWritable, isLabelGet, labelSubItemPath, isLabelGetForSingleFile, true);

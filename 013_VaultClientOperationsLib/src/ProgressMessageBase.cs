@@ -38,4 +38,15 @@ namespace VaultClientOperationsLib
 			get { return _formatString; }
 		}
 	}
+
+	/// <summary>
+	/// A commit problem to show to the user, as ClientInstance.EmitCommitWarning reports it.
+	/// </summary>
+	public class ProgressMessageCommitWarning : ProgressMessage
+	{
+		public ProgressMessageCommitWarning(string message, bool isError) : base(isError ? MessageLevel.Error : MessageLevel.Warning)
+		{
+			_formatString = message;
+		}
+	}
 }

@@ -53,8 +53,8 @@ namespace VaultClientOperationsLib
 				{
 					WriteString(bw, user.Name);
 					bw.Write(user.LockType);
-					bw.Write(user.LockedWhen != null);
-					if (user.LockedWhen != null)
+					bw.Write((object)user.LockedWhen != null);
+					if ((object)user.LockedWhen != null)
 					{
 						bw.Write(user.LockedWhen.Ticks);
 					}

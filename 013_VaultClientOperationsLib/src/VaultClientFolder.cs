@@ -64,7 +64,7 @@ namespace VaultClientOperationsLib
 						{
 							// remove pending local deletion info, since the folder or one of its contents 
 							// still exists on the server
-							treeCache.RemovePendingLocalDeletionByRepositoryPath(RepositoryPath.Combine(Parent.FullPath, fd.Name));
+							treeCache.RemovePendingLocalDeletionByRepositoryPath(RepositoryPath.Combine(FullPath, child.Name));
 						}
 
 						_folders.Add(new VaultClientFolder(child, this, treeCache));
@@ -81,7 +81,7 @@ namespace VaultClientOperationsLib
 						{
 							// remove pending local deletion info, since the folder or one of its contents 
 							// still exists on the server
-							treeCache.RemovePendingLocalDeletionByRepositoryPath(RepositoryPath.Combine(Parent.FullPath, child.Name));
+							treeCache.RemovePendingLocalDeletionByRepositoryPath(RepositoryPath.Combine(FullPath, child.Name));
 						}
 
 						_files.Add(new VaultClientFile(child, this));

@@ -29,11 +29,13 @@ namespace VaultClientOperationsLib
 		public int RepID
 		{
 			get { return _repID; }
+			set { _repID = value; }
 		}
 
 		public string RepName
 		{
 			get { return _repName; }
+			set { _repName = value; }
 		}
 
 		public long RevID

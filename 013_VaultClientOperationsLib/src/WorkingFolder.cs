@@ -253,10 +253,22 @@ namespace VaultClientOperationsLib
 			string baseline = GetBaselineFilename(file.ID, (state == null) ? file.ObjVerID : state.ObjVerID);
 			if (File.Exists(baseline))
 			{
-				bool writable = (makeWritable == MakeWritableType.MakeAllFilesWritable)
-					|| (makeWritable == MakeWritableType.MakeNonMergableFilesReadOnly && ((file.Mergable == 1) || ((file.Mergable == -1) && _clientInstance.TreeCache.IsMergeable(file))));
-				File.SetAttributes(baseline, writable ? FileAttributes.Normal : FileAttributes.ReadOnly);
+				File.SetAttributes(baseline, IsWritable(file, makeWritable) ? FileAttributes.Normal : FileAttributes.ReadOnly);
 			}
+		}
+
+		/// <summary>
+		/// Makes the working copy read-only or writable as makeWritable asks.
+		/// </summary>
+		public void UpdateWorkingFileAttributes(VaultClientFile file, MakeWritableType makeWritable)
+		{
+			File.SetAttributes(GetWorkingFilename(file), IsWritable(file, makeWritable) ? FileAttributes.Archive : FileAttributes.Archive | FileAttributes.ReadOnly);
+		}
+
+		private bool IsWritable(VaultClientFile file, MakeWritableType makeWritable)
+		{
+			return (makeWritable == MakeWritableType.MakeAllFilesWritable)
+				|| (makeWritable == MakeWritableType.MakeNonMergableFilesReadOnly && ((file.Mergable == 1) || ((file.Mergable == -1) && _clientInstance.TreeCache.IsMergeable(file))));
 		}
 
 		/// <summary>

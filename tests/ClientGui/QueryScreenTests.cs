@@ -125,10 +125,10 @@ namespace DalteNex.Tests.ClientGui
         }
 
         /// <summary>
-        /// Calls a menu handler of the window; each dialog that opens meanwhile is answered by
-        /// answer. Returns the dialogs' titles and messages.
+        /// Runs action; each dialog that opens meanwhile is answered by answer. Returns the
+        /// dialogs' titles and messages.
         /// </summary>
-        private static List<string> Menu(Form form, string handler, Action<Form> answer)
+        private static List<string> Answering(Action action, Action<Form> answer)
         {
             List<string> seen = new List<string>();
             List<Form> answered = new List<Form>();
@@ -149,11 +149,18 @@ namespace DalteNex.Tests.ClientGui
                     }
                 };
                 timer.Start();
-                form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { form, EventArgs.Empty });
+                action();
                 Application.DoEvents();
             }
 
             return seen;
+        }
+
+        /// <summary>Picks a menu item of the window (calls its handler), answering the dialogs.</summary>
+        private static List<string> Menu(QueryScreen screen, string handler, Action<Form> answer)
+        {
+            MethodInfo click = typeof(QueryScreen).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic);
+            return Answering(() => click.Invoke(screen, new object[] { screen, EventArgs.Empty }), answer);
         }
 
         private static IEnumerable<Control> AllControls(Control parent)
@@ -217,25 +224,14 @@ namespace DalteNex.Tests.ClientGui
         [Fact]
         public void NoDatabase_TheDatabaseDialogComesFirst_AndCancelEndsTheProgram()
         {
-            List<string> seen = new List<string>();
-            using (Timer timer = new Timer())
-            {
-                timer.Interval = 100;
-                timer.Tick += delegate
-                {
-                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
-                    {
-                        seen.Add(dialog.GetType().Name);
-                        Press(dialog, "Cancel");
-                    }
-                };
-                timer.Start();
+            ApplicationException e = null;
+            List<string> seen = Answering(
+                () => e = Assert.Throws<ApplicationException>(() => new QueryScreen(new DatabaseConfiguration())),
+                d => Press(d, "Cancel"));
 
-                ApplicationException e = Assert.Throws<ApplicationException>(() => new QueryScreen(new DatabaseConfiguration()));
-                Assert.Equal("No Database", e.Message);
-            }
-
-            Assert.Equal(new string[] { "DatabaseConnectionConfiguration" }, seen);
+            Assert.Equal("No Database", e.Message);
+            Assert.Single(seen);
+            Assert.Contains("Database", seen[0]);
         }
 
         [Fact]
@@ -272,9 +268,10 @@ namespace DalteNex.Tests.ClientGui
                 }
                 else
                 {
-                    // the save dialog: the file name, then Save
-                    AllControls(d).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text.Length == 0).Text = path;
-                    Press(d, "Save");
+                    // Mono's save dialog: the file name, then Save
+                    object save = Field(d, "owner");
+                    ((ComboBox) typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(save)).Text = path;
+                    ((Button) typeof(FileDialog).GetField("openSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(save)).PerformClick();
                 }
             });
 
@@ -335,7 +332,7 @@ namespace DalteNex.Tests.ClientGui
                 row.Checked = keys.Contains(row.Text);
             }
 
-            List<string> seen = Menu(cleanup, "buttonDelete_Click", d => Press(d, "Yes"));
+            List<string> seen = Answering(() => Press(cleanup, "Delete"), d => Press(d, "Yes"));
 
             Assert.Single(seen);
             Assert.DoesNotContain(rows.Items.Cast<ListViewItem>(), row => keys.Contains(row.Text));

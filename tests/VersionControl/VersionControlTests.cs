@@ -17,7 +17,7 @@ namespace DalteNex.Tests.VersionControl
 
 		public VersionControlTests()
 		{
-			Product.SetCurrent(ProductId.DalteNex);
+			TestInstall.SetCurrent(ProductId.DalteNex);
 		}
 
 		static StringCollection Lines(params string[] lines)

@@ -326,6 +326,7 @@ namespace DalteNex.VersionControl.Cvs
 
             // The prefix match is case-sensitive. The ",v" suffix is stripped, and files inside an
             // Attic directory yield null.
+            localPath = FileSystem.NormalizePath (localPath);
             if (!localPath.StartsWith (ModulePath))
                 return null;
 

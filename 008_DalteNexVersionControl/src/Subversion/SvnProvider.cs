@@ -12,7 +12,7 @@ namespace DalteNex.VersionControl.Subversion
     /// <summary>
     /// IProvider implementation for Subversion.
     /// </summary>
-    public class SvnProvider : IProviderCanBeLocal, IProviderLocalDriven
+    public class SvnProvider : IProviderCanBeLocal, IProviderLocalDriven, IProviderInteractive
         {
         /// <summary>
         /// Default constructor: produce a new instance of a Subversion provider with

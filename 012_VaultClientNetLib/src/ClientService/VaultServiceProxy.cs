@@ -33,13 +33,6 @@ namespace VaultClientNetLib.ClientService {
         }
 
         [SoapHeader("VaultAuthValue")]
-        [SoapDocumentMethod(Ns + "/Logout", RequestNamespace=Ns, ResponseNamespace=Ns, Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=SoapParameterStyle.Wrapped)]
-        public int Logout() {
-            object[] results = this.Invoke("Logout", new object[0]);
-            return ((int)(results[0]));
-        }
-
-        [SoapHeader("VaultAuthValue")]
         [SoapDocumentMethod(Ns + "/ListRepositories", RequestNamespace=Ns, ResponseNamespace=Ns, Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=SoapParameterStyle.Wrapped)]
         public int ListRepositories(ref VaultLib.VaultRepositoryInfo[] repositories) {
             object[] results = this.Invoke("ListRepositories", new object[] {repositories});

@@ -1,0 +1,82 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using DalteNex.Util;
+using DalteNex.VersionControl;
+using DalteNex.VersionControl.Cvs;
+using Xunit;
+
+namespace DalteNex.Tests.VersionControl
+{
+	// Shares Provider's static list of providers with VersionControlTests, so not run beside it.
+	[Collection("VersionControl")]
+	public class ProvidersCvsTests
+	{
+		public ProvidersCvsTests()
+		{
+			TestInstall.SetCurrent(ProductId.DalteNex);
+		}
+
+		// Runs the real cvs client against the given repository.
+		static void Cvs(string workDir, string repo, params string[] args)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo("cvs", "-Q -d " + repo + " " + string.Join(" ", args));
+			psi.WorkingDirectory = workDir;
+			psi.UseShellExecute = false;
+			using (Process p = Process.Start(psi))
+			{
+				p.WaitForExit();
+				Assert.Equal(0, p.ExitCode);
+			}
+		}
+
+		[Fact]
+		public void CvsProviderReadsVersionsAndLineChangesFromTheRcsFilesOfALocalRepository()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			string repo = Path.Combine(dir, "repo");
+			Directory.CreateDirectory(Path.Combine(dir, "import"));
+			try
+			{
+				Cvs(dir, repo, "init");
+				File.WriteAllLines(Path.Combine(dir, "import", "f.txt"), new string[] { "a", "b", "c" });
+				Cvs(Path.Combine(dir, "import"), repo, "import", "-m", "first", "mod", "vendor", "start");
+				Cvs(dir, repo, "checkout", "mod");
+				File.WriteAllLines(Path.Combine(dir, "mod", "f.txt"), new string[] { "a", "B", "c", "d" });
+				Cvs(Path.Combine(dir, "mod"), repo, "commit", "-m", "second", "f.txt");
+
+				// No checkout: the provider reads the ",v" files of the repository itself.
+				CvsProvider iProvider = new CvsProvider();
+				iProvider.Connection = new CvsConnection(":local:" + repo);
+				Provider provider = new Provider(iProvider);
+
+				ArrayList paths = new ArrayList();
+				IEnumerator en = provider.EnumerateServerPaths("\\mod", true, false, true);
+				while (en.MoveNext())
+					paths.Add(en.Current);
+				Assert.Equal(new object[] { "\\mod\\f.txt" }, paths.ToArray());
+
+				ProviderFile file = provider.GetServerFile("\\mod\\f.txt", null);
+				ArrayList versions = new ArrayList();
+				foreach (ProviderFileVersion v in file.Versions)
+					versions.Add(v.VersionNumber.Name);
+				Assert.Contains("1.1", versions.ToArray());
+				Assert.Contains("1.2", versions.ToArray());
+
+				file.LoadDifferences(null);
+				ProviderFileVersion head = file.Versions.GetHead();
+				Assert.Equal("1.2", head.VersionNumber.Name);
+				ArrayList diffs = new ArrayList();
+				foreach (LineDiff d in head.Diffs)
+					diffs.Add(string.Format("{0}-{1}/{2}-{3}", d.oldLineStart, d.oldLineEnd, d.newLineStart, d.newLineEnd));
+				// b -> B changes line 2; d is added as line 4.
+				Assert.Equal(new object[] { "2-2/2-2", "4--1/4-4" }, diffs.ToArray());
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+	}
+}
