@@ -149,10 +149,10 @@ namespace DalteNex.Reports {
 				foreach (object attr in field.GetCustomAttributes(true)) {
 					if (attr is CommandLineOptionValueAttribute) {
 						CommandLineOptionValueAttribute option = (CommandLineOptionValueAttribute) attr;
-						usage.AppendFormat("  -{0}, --{1}\t{2}\n", option.ShortName, option.LongName, option.Description);
+						usage.AppendFormat("  {0,-28}{1}\n", "-" + option.ShortName + ", --" + option.LongName, option.Description);
 					} else if (attr is CommandLineOptionParamAttribute) {
 						CommandLineOptionParamAttribute option = (CommandLineOptionParamAttribute) attr;
-						usage.AppendFormat("  -{0}, --{1} VALUE\t{2}\n", option.ShortName, option.LongName, option.Description);
+						usage.AppendFormat("  {0,-28}{1}\n", "-" + option.ShortName + ", --" + option.LongName + " VALUE", option.Description);
 					}
 				}
 			}

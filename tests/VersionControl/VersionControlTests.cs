@@ -10,6 +10,7 @@ using Xunit;
 namespace DalteNex.Tests.VersionControl
 {
 	// One class, so the tests that share Provider's static lists never run at the same time.
+	[Collection("VersionControl")]
 	public class VersionControlTests
 	{
 		static readonly string[] OldLines = { "a", "b", "c", "d", "e" };

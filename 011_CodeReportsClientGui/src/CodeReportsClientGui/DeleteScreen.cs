@@ -94,7 +94,7 @@ namespace CodeReportsClientGui
                 DataTable table = _db.ExecuteDataSet(ListQuery, uint.MaxValue).Tables[0];
                 foreach (DataColumn column in table.Columns)
                 {
-                    listViewRows.Columns.Add(column.ColumnName, 100, HorizontalAlignment.Left);
+                    listViewRows.Columns.Add(column.ColumnName, 140, HorizontalAlignment.Left);
                 }
 
                 foreach (DataRow row in table.Rows)
