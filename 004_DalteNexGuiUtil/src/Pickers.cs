@@ -12,18 +12,30 @@ namespace DalteNex.GuiUtil
 	/// </summary>
 	public class Pickers
 	{
+		[DllImport("ByIQMsUtil.dll")]
+		private static extern int BrowseDirectory(StringBuilder dirPath, string defaultPath, string title, int includeFiles);
+
 		/// <summary>
-		/// Returns null when the user cancels.
+		/// Returns null when the native picker returns 0; parent is not passed on to it.
 		/// </summary>
 		public static string DirectoryChooser(Form parent, string title, string initialPath)
 		{
-			FolderBrowserDialog dirDlg = new FolderBrowserDialog();
-			dirDlg.Description = title;
-			dirDlg.SelectedPath = initialPath;
-			if (dirDlg.ShowDialog(parent) != DialogResult.OK)
+			// Capacity 1000 bounds the path the native call can write.
+			StringBuilder dirPath = new StringBuilder(1000);
+			int result;
+			try { result = BrowseDirectory(dirPath, initialPath, title, 0); }
+			catch (DllNotFoundException)	// no native picker (not Windows): the WinForms one
+			{
+				FolderBrowserDialog dirDlg = new FolderBrowserDialog();
+				dirDlg.Description = title;
+				dirDlg.SelectedPath = initialPath;
+				result = (dirDlg.ShowDialog(parent) == DialogResult.OK) ? 1 : 0;
+				dirPath.Append(dirDlg.SelectedPath);
+			}
+			if (result == 0)
 				return null;
 			else
-				return dirDlg.SelectedPath;
+				return dirPath.ToString();
 		}
 
 		/// <summary>

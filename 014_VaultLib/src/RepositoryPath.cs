@@ -7,7 +7,7 @@ namespace VaultLib
 	/// </summary>
 	public class RepositoryPath
 	{
-		public const char Separator = '/';
+		private const char Separator = '/';
 
 		/// <summary>
 		/// Joins a folder and a relative path with exactly one separator; an empty part gives the

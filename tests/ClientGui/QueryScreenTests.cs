@@ -43,11 +43,14 @@ namespace DalteNex.Tests.ClientGui
             using (OdbcConnection c = new OdbcConnection("Driver={DalteNex Server};Servername=localhost;Port=5432;Database=postgres;Username=reporter;Password="))
             {
                 c.Open();
-                new OdbcCommand("DROP DATABASE IF EXISTS " + DatabaseName + " WITH (FORCE)", c).ExecuteNonQuery();
-                new OdbcCommand("CREATE DATABASE " + DatabaseName, c).ExecuteNonQuery();
+                if (new OdbcCommand("SELECT 1 FROM pg_database WHERE datname = '" + DatabaseName + "'", c).ExecuteScalar() == null)
+                {
+                    new OdbcCommand("CREATE DATABASE " + DatabaseName, c).ExecuteNonQuery();
+                }
             }
 
-            // two configurations, each with a file, a version, a change, line counts, labels and baselines
+            // empty tables, then two configurations, each with a file, a version, a change, line
+            // counts, labels and baselines
             using (DatabaseConnection db = Connect())
             {
                 DalteNex.Reports.Main.Reinitialize(db);
