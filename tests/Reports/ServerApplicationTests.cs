@@ -1,9 +1,11 @@
 using System;
 using System.Data.Odbc;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using DalteNex.Data;
 using DalteNex.Reports;
+using DalteNex.Util;
 using DalteNex.VersionControl;
 using DalteNex.VersionControl.SimpleLocal;
 using ServerApplication;
@@ -30,6 +32,8 @@ namespace DalteNex.Tests.Reports {
 		static ServerApplicationTests() {
 			// the saved configurations and providers go here, not into the user's folder
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
+			// FileTypes.xml from the test output folder
+			TestInstall.SetCurrent(ProductId.DalteNex);
 		}
 
 		public ServerApplicationTests() {
@@ -70,7 +74,7 @@ namespace DalteNex.Tests.Reports {
 			config.Title = "Sources";
 			config.Description = "text files";
 			config.Provider = Provider.ProviderFromConnection(typeof(LocalFileProvider), new LocalFileConnection(), true);
-			config.Paths.Add(config.Provider.IProvider.MapLocalPathToServerPath(_sources)[0]);
+			config.Paths.Add(((SimpleLocalProviderBase) config.Provider.IProvider).MapLocalPathToServerPath(_sources)[0]);
 			config.DatabaseConfig.PostgresDatabase = DatabaseName;
 			DalteNex.Reports.Main.Configurations.Add(config);
 			DalteNex.Reports.Main.Save();
@@ -99,8 +103,7 @@ namespace DalteNex.Tests.Reports {
 
 			DalteNex.Reports.Main.Init();
 
-			Assert.Equal(1, DalteNex.Reports.Main.Configurations.Count);
-			ReportConfiguration loaded = DalteNex.Reports.Main.Configurations[0];
+			ReportConfiguration loaded = Assert.Single(DalteNex.Reports.Main.Configurations.Cast<ReportConfiguration>());
 			Assert.Null(loaded.WhyNotReady);
 			Assert.Equal("Sources", loaded.Title);
 			Assert.Equal("Local Filesystem (no version control)", loaded.Provider.Name);
@@ -189,6 +192,7 @@ namespace DalteNex.Tests.Reports {
 			WriteFile("a.txt", 2);
 			AddConfiguration();
 			DatabaseUpdate.Update(null, DalteNex.Reports.Main.Configurations, false, false);
+			Assert.Equal(1, Scalar("SELECT count(*) FROM FILES"));
 
 			using (DatabaseConnection db = PostgresProvider.GetCodeReportsStandardConnection(false, DatabaseName)) {
 				db.ExecuteStatement("DELETE FROM CONFIGURATIONS");
