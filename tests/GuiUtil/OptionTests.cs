@@ -99,14 +99,17 @@ namespace DalteNex.Tests.GuiUtil
         public void OptionsLoadRegistersAndSavesUserOptionSets()
         {
             string widthsName = typeof(SmartFormOptions).FullName + ".SavedWidths";
-            StringHash stored = new StringHash();
-            stored["Form1"] = "500";
-            App.SetValue(widthsName, stored.ToSerializableString());
-
-            Options.Load();
+            // A program loads the option sets once, at its start (Main.Init, which other tests run).
+            if (!Options.Loaded)
+            {
+                StringHash stored = new StringHash();
+                stored["Form1"] = "500";
+                App.SetValue(widthsName, stored.ToSerializableString());
+                Options.Load();
+                Assert.Equal("500", ((SmartFormOptions)Options.GetOptionSet(typeof(SmartFormOptions))).SavedWidths["Form1"]);
+            }
             SmartFormOptions set = (SmartFormOptions)Options.GetOptionSet(typeof(SmartFormOptions));
             Assert.Equal(6, Options.GetOptionsInSet(set).Count);
-            Assert.Equal("500", set.SavedWidths["Form1"]);
 
             set.SavedWidths["Form1"] = "640";
             Options.Save();
