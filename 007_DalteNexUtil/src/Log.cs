@@ -87,12 +87,12 @@ namespace DalteNex.Util
 						Open();
 
 						if( count > 0 )
-							writer.WriteLine(string.Format("[{0}] Skipped {1} duplicate lines", level, count ));
+							writer.WriteLine(string.Format("[{0}] Skipped {1} duplicate lines", _levelNames[(int) level], count ));
 
 						_previousMessage = message;
 						count = 0;
 
-						string line = string.Format("[{0}] {2} {1}", level, message, DateTime.Now);
+						string line = string.Format("[{0}] {2} {1}", _levelNames[(int) level], message, DateTime.Now);
 						int lineEnd = line.IndexOfAny( _lineEndings );
 						// A line goes out whole if it is short or already has a line break within
 						// the first 2048 chars; otherwise it is split into 2048-char chunks, each
@@ -123,6 +123,8 @@ namespace DalteNex.Util
 		private const int    _maxLineLength = 2048;	// some log readers/editors can't read long lines
 		private const string _lineContinuation = "......";	// exactly six chars
 		private static char[] _lineEndings = new char[] {'\r', '\n'};
+		// LogLevel's own names, by value (its other names are aliases of these).
+		private static string[] _levelNames = new string[] {"SEVER", "ERROR", "WARNG", "INFOM", "DEBUG", "TRACE"};
 
 
 		public static void Write( string message )														{ Write(LogLevel.DEBUG, message); }

@@ -93,6 +93,7 @@ namespace DalteNex.Tests.Util
 					text = r.ReadToEnd();
 				Assert.Contains("Executable: /", text);		// header, with the running program's path
 				Assert.Contains("kept 1", text);
+				Assert.Matches(@"\[ERROR\] [^\n]* kept 1", text);
 				Assert.Contains("Skipped 1 duplicate lines", text);
 				Assert.Contains("also kept", text);
 				Assert.DoesNotContain("dropped", text);
