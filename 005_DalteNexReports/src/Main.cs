@@ -35,6 +35,8 @@ namespace DalteNex.Reports {
 		/// </summary>
 		public static void Init() {
 			Product.SetCurrent(ProductId.DalteNex);
+			// The Vault provider sits in its own assembly: registered before any provider is listed or loaded.
+			Introspection.AddAssembly(typeof(DalteNex.VersionControl.Vault31.VaultProvider).Assembly);
 			Log.LogFilePath = FileSystem.Combine(Product.Current.GetApplicationDataDirectory(true), Product.Current.ShortName + "Log.txt");
 			if (!Options.Loaded) {
 				Options.Load();

@@ -83,7 +83,7 @@ namespace DalteNex.VersionControl.Vault31
 		{
 			get
 			{
-				return ProviderFileType.RegularFile;
+				return ProviderFileType.Binary;
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace DalteNex.VersionControl.Vault31
 		{
 			get
 			{
-				return ProviderFileState.None;
+				return ProviderFileState.Normal;
 			}
 		}
 
@@ -222,8 +222,8 @@ namespace DalteNex.VersionControl.Vault31
 						/* obj */ GetVaultFileVersion(version),
 						/* recursive */ false, 
 						/* makewritable */ true, 
-						/* mwType */ MakeWritableType.mwAlways, 
-						/* fileTime */ SetFileTimeType.sftCurrentTime,
+						/* mwType */ MakeWritableType.MakeAllFilesWritable, 
+						/* fileTime */ SetFileTimeType.Current,
 						/* localChildPath */ FileSystem.GetParentPath(FullName),
 						/* toFolder */ temporaryPath, 
 						/* overwritePrompt */ null);

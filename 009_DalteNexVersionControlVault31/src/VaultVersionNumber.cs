@@ -67,7 +67,7 @@ namespace DalteNex.VersionControl.Vault31 {
 		/// </summary>
 		public bool IsLocal => (object)this == (object)_local;
 
-		public ProviderFileVersionType VersionType => ProviderFileVersionType.Commit;
+		public ProviderFileVersionType VersionType => ProviderFileVersionType.Edit;
 
 		#region Data
 

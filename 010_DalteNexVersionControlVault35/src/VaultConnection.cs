@@ -10,7 +10,7 @@ using VaultLib;
 using DalteNex.Util;
 using DalteNex.GuiUtil;
 
-namespace DalteNex.VersionControl.Vault35
+namespace DalteNex.VersionControl.Vault31
 {
 	[Serializable]
 	public class VaultConnection : IProviderConnectionParameters, ISerializable

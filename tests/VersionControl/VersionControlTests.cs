@@ -56,12 +56,16 @@ namespace DalteNex.Tests.VersionControl
 		[Fact]
 		public void RegistryListsTheInteractiveProvidersByName()
 		{
+			// As a program starts: nothing listed yet, then Main.Init registers the Vault provider's assembly.
+			typeof(Provider).GetField("_iProviderCache", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+			Provider._iProviderClasses.Clear();
+			DalteNex.Reports.Main.Init();
 			ArrayList names = new ArrayList();
 			foreach (IProvider p in Provider.IProviders)
 				names.Add(p.Name);
 			// Sorted by Name; Frozen is no IProviderInteractive, so it is not offered.
 			string[] expected = { "ClearCase", "CVS", "Local Filesystem (no version control)",
-				"Other (command-line interface)", "Perforce", "PlugIn", "PVCS", "Subversion" };
+				"Other (command-line interface)", "Perforce", "PlugIn", "PVCS", "Subversion", "Vault v3.1" };
 			Assert.Equal(expected, (string[])names.ToArray(typeof(string)));
 		}
 
