@@ -1121,7 +1121,7 @@ namespace DalteNex.Util {
 
 		public static string[] ParsePathEnvironment( string path )
 		{
-			return path.Split( new char[] { ';' } );
+			return path.Split( new char[] { Path.PathSeparator } );
 		}
 
 		public static string[] GetParentDirectories(ICollection files) {

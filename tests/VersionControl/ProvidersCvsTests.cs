@@ -31,47 +31,78 @@ namespace DalteNex.Tests.VersionControl
 			}
 		}
 
+		// A repository with module "mod" holding f.txt at 1.1 (a b c) and 1.2 (a B c d), checked out in dir/mod.
+		static string MakeRepository(string dir)
+		{
+			string repo = Path.Combine(dir, "repo");
+			Directory.CreateDirectory(Path.Combine(dir, "import"));
+			Cvs(dir, repo, "init");
+			File.WriteAllLines(Path.Combine(dir, "import", "f.txt"), new string[] { "a", "b", "c" });
+			Cvs(Path.Combine(dir, "import"), repo, "import", "-m", "first", "mod", "vendor", "start");
+			Cvs(dir, repo, "checkout", "mod");
+			File.WriteAllLines(Path.Combine(dir, "mod", "f.txt"), new string[] { "a", "B", "c", "d" });
+			Cvs(Path.Combine(dir, "mod"), repo, "commit", "-m", "second", "f.txt");
+			return repo;
+		}
+
+		// Enumerates \mod, loads f.txt's versions and differences, and checks the head's line changes.
+		static void AssertHeadDiffs(Provider provider)
+		{
+			ArrayList paths = new ArrayList();
+			IEnumerator en = provider.EnumerateServerPaths("\\mod", true, false, true);
+			while (en.MoveNext())
+				paths.Add(en.Current);
+			Assert.Equal(new object[] { "\\mod\\f.txt" }, paths.ToArray());
+
+			ProviderFile file = provider.GetServerFile("\\mod\\f.txt", null);
+			ArrayList versions = new ArrayList();
+			foreach (ProviderFileVersion v in file.Versions)
+				versions.Add(v.VersionNumber.Name);
+			Assert.Contains("1.1", versions.ToArray());
+			Assert.Contains("1.2", versions.ToArray());
+
+			file.LoadDifferences(null);
+			ProviderFileVersion head = file.Versions.GetHead();
+			Assert.Equal("1.2", head.VersionNumber.Name);
+			ArrayList diffs = new ArrayList();
+			foreach (LineDiff d in head.Diffs)
+				diffs.Add(string.Format("{0}-{1}/{2}-{3}", d.oldLineStart, d.oldLineEnd, d.newLineStart, d.newLineEnd));
+			// b -> B changes line 2; d is added as line 4.
+			Assert.Equal(new object[] { "2-2/2-2", "4--1/4-4" }, diffs.ToArray());
+		}
+
 		[Fact]
 		public void CvsProviderReadsVersionsAndLineChangesFromTheRcsFilesOfALocalRepository()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-			string repo = Path.Combine(dir, "repo");
-			Directory.CreateDirectory(Path.Combine(dir, "import"));
 			try
 			{
-				Cvs(dir, repo, "init");
-				File.WriteAllLines(Path.Combine(dir, "import", "f.txt"), new string[] { "a", "b", "c" });
-				Cvs(Path.Combine(dir, "import"), repo, "import", "-m", "first", "mod", "vendor", "start");
-				Cvs(dir, repo, "checkout", "mod");
-				File.WriteAllLines(Path.Combine(dir, "mod", "f.txt"), new string[] { "a", "B", "c", "d" });
-				Cvs(Path.Combine(dir, "mod"), repo, "commit", "-m", "second", "f.txt");
+				string repo = MakeRepository(dir);
 
 				// No checkout: the provider reads the ",v" files of the repository itself.
 				CvsProvider iProvider = new CvsProvider();
 				iProvider.Connection = new CvsConnection(":local:" + repo);
-				Provider provider = new Provider(iProvider);
+				AssertHeadDiffs(new Provider(iProvider));
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
 
-				ArrayList paths = new ArrayList();
-				IEnumerator en = provider.EnumerateServerPaths("\\mod", true, false, true);
-				while (en.MoveNext())
-					paths.Add(en.Current);
-				Assert.Equal(new object[] { "\\mod\\f.txt" }, paths.ToArray());
+		[Fact]
+		public void CvsProviderWithACheckoutRunsTheCvsClientForLogAndDiffs()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			try
+			{
+				string repo = MakeRepository(dir);
 
-				ProviderFile file = provider.GetServerFile("\\mod\\f.txt", null);
-				ArrayList versions = new ArrayList();
-				foreach (ProviderFileVersion v in file.Versions)
-					versions.Add(v.VersionNumber.Name);
-				Assert.Contains("1.1", versions.ToArray());
-				Assert.Contains("1.2", versions.ToArray());
-
-				file.LoadDifferences(null);
-				ProviderFileVersion head = file.Versions.GetHead();
-				Assert.Equal("1.2", head.VersionNumber.Name);
-				ArrayList diffs = new ArrayList();
-				foreach (LineDiff d in head.Diffs)
-					diffs.Add(string.Format("{0}-{1}/{2}-{3}", d.oldLineStart, d.oldLineEnd, d.newLineStart, d.newLineEnd));
-				// b -> B changes line 2; d is added as line 4.
-				Assert.Equal(new object[] { "2-2/2-2", "4--1/4-4" }, diffs.ToArray());
+				// With a checkout the files come from CVS/Entries, versions from "cvs log" and
+				// differences from "cvs diff".
+				CvsProvider iProvider = new CvsProvider();
+				iProvider.Connection = new CvsConnection(":local:" + repo, new DirectoryInfo(Path.Combine(dir, "mod")));
+				AssertHeadDiffs(new Provider(iProvider));
 			}
 			finally
 			{

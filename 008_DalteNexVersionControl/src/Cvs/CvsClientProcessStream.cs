@@ -1,5 +1,6 @@
 using System;
 using Process = System.Diagnostics.Process;
+using Path = System.IO.Path;
 using StringBuilder = System.Text.StringBuilder;
 
 using DalteNex.Util;
@@ -7,7 +8,8 @@ using DalteNex.Util;
 namespace DalteNex.VersionControl.Cvs
 {
 	/// <summary>
-	/// Starts the cvs client from the install directory as soon as it is constructed. The argument
+	/// Starts the cvs client from the install directory (off Windows, the stock cvs on PATH, given the
+	/// local root with forward slashes) as soon as it is constructed. The argument
 	/// list is fixed in the base constructor call, before WorkingDirectory is set.
 	/// </summary>
 	internal class CvsClientProcessStream : ProcessStream
@@ -116,7 +118,7 @@ namespace DalteNex.VersionControl.Cvs
 			if (connection != null)
 			{
 				// Root is wrapped in quotes so paths with spaces stay one argument.
-				sb.AppendFormat("-d \"{0}\" ", connection.Root);
+				sb.AppendFormat("-d \"{0}\" ", Path.DirectorySeparatorChar == '/' ? connection.Root.Replace('\\', '/') : connection.Root);
 			}
 
 			sb.Append(command);
@@ -164,7 +166,7 @@ namespace DalteNex.VersionControl.Cvs
 
 		private static string CvsClientPath
 		{
-			get {return FileSystem.Combine(Product.Current.InstallationDirectory, "cvs.exe");}
+			get {return Path.DirectorySeparatorChar == '/' ? "cvs" : FileSystem.Combine(Product.Current.InstallationDirectory, "cvs.exe");}
 		}
 	}
 }

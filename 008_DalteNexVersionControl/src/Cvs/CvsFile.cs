@@ -236,19 +236,24 @@ namespace DalteNex.VersionControl.Cvs
 
 			// Get the diff headers
 			StringBuilder arguments = new StringBuilder("diff -P");
+			// Off Windows the stock cvs on PATH has no -P: one "diff -r rev1 [-r rev2]" per pair, read in turn.
+			StringBuilder stockDiffs = new StringBuilder();
 			for (int i = 1; i < versions.Count; i++)
 			{
 				string rev1 = versions[i].VersionNumber.ToString();
 				string rev2 = versions[i - 1].VersionNumber.ToString();
 				arguments.AppendFormat("{0},{1}:", rev1, rev2);
+				if (Path.DirectorySeparatorChar == '/')
+					using (CvsClientProcessStream pair = new CvsClientProcessStream(_conn, string.Format("diff -r {0} {1}", rev1, rev2.Length > 0 ? "-r " + rev2 : ""), new ProviderFileCollectionReadOnly(file), false, true, false))
+						stockDiffs.Append(pair.StdoutReader.ReadToEnd());
 			}
-			using (CvsClientProcessStream proc = new CvsClientProcessStream(
+			using (CvsClientProcessStream proc = Path.DirectorySeparatorChar == '/' ? null : new CvsClientProcessStream(
 				   _conn,
 				   arguments.ToString(),
 				   new ProviderFileCollectionReadOnly(file),
 				   false, true, false))
 			{
-				PutbackReader reader = proc.StdoutReader;
+				PutbackReader reader = proc == null ? new PutbackReader(new StringReader(stockDiffs.ToString())) : proc.StdoutReader;
 				string line = null;
 				while (true)
 				{

@@ -148,7 +148,7 @@ namespace DalteNex.VersionControl.Cvs
                 }
                 else
                 {
-                    rr.Add(CleanMappedServerPath(_connection.ProjectLocalPathMap.MapTo1(s)));
+                    rr.Add(CleanMappedServerPath(_connection.ProjectLocalPathMap.MapTo1(FileSystem.NormalizePath(s))));
                 }
             }
 

@@ -165,13 +165,14 @@ namespace DalteNex.VersionControl.Subversion {
         internal static string SvnClientPath {
             get {
                 if (_svnClientPath == null) {
-                    _svnClientPath = FileSystem.SearchPath("svn.exe", true);
+                    _svnClientPath = FileSystem.SearchPath(Path.DirectorySeparatorChar == '/' ? "svn" : "svn.exe", true);
                     if (_svnClientPath == null) {
                         throw new ApplicationException(
                             "Could not find Subversion command-line client (svn.exe).\n\n" +
                             "Please install the client.  The latest version can be found here:\n\n" +
                             svnClientInstallerUrl);
                     }
+                    _svnClientPath = _svnClientPath.Replace('\\', Path.DirectorySeparatorChar);
                     // add local check for existence (it's small and fast) and log version information, catch all exceptions
                     try {
                         string stdout, stderr;
