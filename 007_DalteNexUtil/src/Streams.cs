@@ -30,10 +30,12 @@ namespace DalteNex.Util
 		}
 
 		/// <summary>
-		/// Reads src to its end and returns the number of bytes thrown away.
+		/// Reads src to its end and returns the number of bytes thrown away. A null src (a process's
+		/// stdout already read to its end and closed by its reader) has nothing left.
 		/// </summary>
 		public static long DrainStream(Stream src)
 		{
+			if (src == null) return 0;
 			byte[] buffer = new byte[BufferSize];
 			long total = 0;
 			int n;

@@ -565,8 +565,9 @@ namespace DalteNex.VersionControl
         /// </summary>
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            // The key names here must match those read by the deserialization constructor.
-            info.AddValue("name", _iProvider.Name);
+            // The key names here must match those read by the deserialization constructor, which
+            // looks the name up among unconnected IProviders (a connected plug-in answers its title).
+            info.AddValue("name", ((IProvider) Introspection.ConstructClass(_iProvider.GetType())).Name);
             info.AddValue("connection", _iProvider.Connection);
         }
 

@@ -417,9 +417,9 @@ namespace DalteNex.VersionControl.ClearCase {
 		public string GetViewDecoratedName(string viewPath) {
 			string result = null;
 
-			// Needs a drive-letter path; view root and short name come from pwv run in that
-			// directory.
-			if (HasDriveSpec(viewPath) && CmdExec("pwv -root", viewPath)) {
+			// Needs a drive-letter path (off Windows, any path); view root and short name come
+			// from pwv run in that directory.
+			if ((HasDriveSpec(viewPath) || Path.DirectorySeparatorChar == '/') && CmdExec("pwv -root", viewPath)) {
 				string viewRoot = CmdOutput.Trim();
 				if (viewRoot.Length > 0 && CmdExec("pwv -short", viewPath)) {
 					string viewName = CmdOutput.Trim();

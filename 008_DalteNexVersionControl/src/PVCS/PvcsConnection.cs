@@ -523,8 +523,8 @@ namespace DalteNex.VersionControl.PVCS
 					string stderr = pcli.StderrReader.ReadToEnd();
 					pcli.WaitForProcessExit();
 					// Exit codes not listed here, apart from 0, do not throw, and their output is
-					// returned as if it succeeded.
-					switch(pcli.ExitCode)
+					// returned as if it succeeded. Off Windows the exit status is a byte, read back signed.
+					switch(Path.DirectorySeparatorChar == '/' ? (sbyte)pcli.ExitCode : pcli.ExitCode)
 					{
 						case 0:
 							break;

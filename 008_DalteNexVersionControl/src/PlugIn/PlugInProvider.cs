@@ -118,7 +118,19 @@ namespace DalteNex.VersionControl.PlugIn
 
     public bool PathExists(string serverPath)
     {
-      return Provider.PathExistsImplementationByEnumerateServerPaths(this, serverPath);
+      // The scripts list a folder's files and its folders apart (EnumerateServerPaths takes one
+      // kind at a time), so both lists of the parent are searched; a failing script means no.
+      try
+      {
+        string parentPath = FileSystem.GetParentPath(serverPath);
+        foreach (IEnumerator en in new IEnumerator[] { _connection.Configuration.ListFiles(parentPath, false), _connection.Configuration.ListDirectories(parentPath) })
+          while (en.MoveNext())
+            if ((string)en.Current == serverPath) return true;
+      }
+      catch
+      {
+      }
+      return false;
     }
 
     public IEnumerator EnumerateServerPaths(string serverRootPath, bool recursive,
