@@ -60,6 +60,25 @@ namespace DalteNex.Tests.VersionControl
 			return config;
 		}
 
+		static string SavedFile
+		{
+			get { return Path.Combine(Product.Current.GetApplicationDataDirectory(true), "providers.dat"); }
+		}
+
+		// Takes the test's providers off Provider's static list before their folder goes (the list
+		// asks each its name, which a plug-in reads from its configuration), and puts back the
+		// saved file that RemoveProvider rewrites.
+		static void Forget(byte[] before, params Provider[] providers)
+		{
+			foreach (Provider p in providers)
+				if (p != null)
+					Provider.RemoveProvider(p);
+			if (before == null)
+				File.Delete(SavedFile);
+			else
+				File.WriteAllBytes(SavedFile, before);
+		}
+
 		static void CheckIn(string dir, string path, int number, string author, string date, string comment, params string[] lines)
 		{
 			string versions = Path.Combine(dir, "versions" + path + ",v");
@@ -72,6 +91,8 @@ namespace DalteNex.Tests.VersionControl
 		public void PlugInProviderRunsTheConfiguredScriptsForFilesVersionsAndLineChanges()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			byte[] before = File.Exists(SavedFile) ? File.ReadAllBytes(SavedFile) : null;
+			Provider provider = null;
 			try
 			{
 				string config = MakePlugIn(dir);
@@ -81,7 +102,7 @@ namespace DalteNex.Tests.VersionControl
 
 				PlugInProvider iProvider = new PlugInProvider();
 				iProvider.Connection = new PlugInConnection(config);
-				Provider provider = new Provider(iProvider);
+				provider = new Provider(iProvider);
 
 				ArrayList paths = new ArrayList();
 				IEnumerator en = provider.EnumerateServerPaths("/src", true, false, true);
@@ -107,6 +128,7 @@ namespace DalteNex.Tests.VersionControl
 			}
 			finally
 			{
+				Forget(before, provider);
 				Directory.Delete(dir, true);
 			}
 		}
@@ -115,17 +137,20 @@ namespace DalteNex.Tests.VersionControl
 		public void SavedPlugInProviderReloadsThoughItsNameIsTheConfigurationsTitle()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-			string path = Path.Combine(Product.Current.GetApplicationDataDirectory(true), "providers.dat");
-			byte[] before = File.Exists(path) ? File.ReadAllBytes(path) : null;
+			byte[] before = File.Exists(SavedFile) ? File.ReadAllBytes(SavedFile) : null;
+			ArrayList providers = new ArrayList();
 			try
 			{
 				PlugInConnection conn = new PlugInConnection(MakePlugIn(dir));
 				Provider saved = Provider.ProviderFromConnection(typeof(PlugInProvider), conn, true);
+				providers.Add(saved);
 				Assert.Equal("Folder of versions", saved.Name);
 
+				// Loading joins every saved provider to the static list again.
+				providers.AddRange((ProviderCollection)Transform.UnserializeFromEncryptedFile(SavedFile));
 				Provider loaded = null;
-				foreach (Provider p in (ProviderCollection)Transform.UnserializeFromEncryptedFile(path))
-					if (p.Connection.Equals(conn))
+				foreach (Provider p in providers)
+					if (p != saved && p.Connection.Equals(conn))
 						loaded = p;
 				Assert.NotNull(loaded);
 				Assert.NotSame(saved, loaded);
@@ -133,10 +158,7 @@ namespace DalteNex.Tests.VersionControl
 			}
 			finally
 			{
-				if (before == null)
-					File.Delete(path);
-				else
-					File.WriteAllBytes(path, before);
+				Forget(before, (Provider[])providers.ToArray(typeof(Provider)));
 				Directory.Delete(dir, true);
 			}
 		}
