@@ -697,7 +697,7 @@ namespace DalteNex.Reports {
 											// loaded into the range.
 											oldVersionsStart = 1;
 										} else if (!config.WantLabels) {
-											DateTime oldestScanned = versionRange[0].Change.TimeStampGmt;
+											DateTime oldestScanned = versionRange[versionRange.Count - 1].Change.TimeStampGmt;
 											if (oldestScanned.CompareTo(fileEarliest) < 0) {
 												oldVersionsStart--;
 											}

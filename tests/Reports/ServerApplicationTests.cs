@@ -1,12 +1,15 @@
 using System;
 using System.Data.Odbc;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using DalteNex.Data;
 using DalteNex.Reports;
 using DalteNex.Util;
 using DalteNex.VersionControl;
+using DalteNex.VersionControl.Cvs;
 using DalteNex.VersionControl.SimpleLocal;
 using ServerApplication;
 using Xunit;
@@ -138,6 +141,59 @@ namespace DalteNex.Tests.Reports {
 			Assert.Equal(7, LinesOf("a.txt"));
 			Assert.Equal(5, LinesOf("b.txt"));
 			Assert.Equal(2, Scalar("SELECT count(*) FROM FILES"));
+		}
+
+		// Runs the real cvs client on a local repository.
+		private static void Cvs(string workDir, string repo, params string[] args) {
+			ProcessStartInfo psi = new ProcessStartInfo("cvs", "-Q -d " + repo + " " + String.Join(" ", args));
+			psi.WorkingDirectory = workDir;
+			psi.UseShellExecute = false;
+			using (Process p = Process.Start(psi)) {
+				p.WaitForExit();
+				Assert.Equal(0, p.ExitCode);
+			}
+		}
+
+		private static string LocOf(string version) {
+			using (DatabaseConnection db = PostgresProvider.GetCodeReportsStandardConnection(false, DatabaseName)) {
+				return db.ExecuteScalar("SELECT loc.lines || ',' || added || ',' || removed || ',' || changed FROM loc, versions WHERE loc.version_id = versions.version_id AND versions.version_name = '" + version + "'").ToString();
+			}
+		}
+
+		[Fact]
+		public void SecondUpdate_OfACvsFile_KeepsThePreviousHeadsLineChanges() {
+			// f.txt: 1.1 has 2 lines, 1.2 changes one and adds 4
+			string repo = Path.Combine(_work, "repo");
+			Cvs(_work, repo, "init");
+			File.WriteAllLines(Path.Combine(_sources, "f.txt"), new string[] { "a", "b" });
+			Cvs(_sources, repo, "import", "-m", "first", "mod", "vendor", "start");
+			Cvs(_work, repo, "checkout", "mod");
+			string mod = Path.Combine(_work, "mod");
+			File.WriteAllLines(Path.Combine(mod, "f.txt"), new string[] { "a", "B", "c", "d", "e", "f" });
+			Cvs(mod, repo, "commit", "-m", "second", "f.txt");
+			ReportConfiguration config = new ReportConfiguration();
+			config.Title = "Cvs";
+			config.Description = "cvs files";
+			config.Provider = Provider.ProviderFromConnection(typeof(CvsProvider), new CvsConnection(":local:" + repo), true);
+			config.Paths.Add("\\mod");
+			config.DatabaseConfig.PostgresDatabase = DatabaseName;
+			DalteNex.Reports.Main.Configurations.Add(config);
+			DalteNex.Reports.Main.Save();
+
+			// cvs dates have whole seconds: 1.2 is older than the first update, 1.3 newer
+			Thread.Sleep(1100);
+			DatabaseUpdate.Update(null, DalteNex.Reports.Main.Configurations, false, false);
+			Assert.Equal("6,5,1,1", LocOf("1.2"));
+
+			Thread.Sleep(1100);
+			File.AppendAllText(Path.Combine(mod, "f.txt"), "g\n");
+			Cvs(mod, repo, "commit", "-m", "third", "f.txt");
+			DalteNex.Reports.Main.Init();
+			DatabaseUpdate.Update(null, DalteNex.Reports.Main.Configurations, false, false);
+
+			Assert.Equal("7,1,0,0", LocOf("1.3"));
+			Assert.Equal("6,5,1,1", LocOf("1.2"));
+			Assert.Equal(3, Scalar("SELECT count(*) FROM VERSIONS"));
 		}
 
 		[Fact]
