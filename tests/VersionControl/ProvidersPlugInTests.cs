@@ -120,11 +120,8 @@ namespace DalteNex.Tests.VersionControl
 				file.LoadDifferences(null);
 				ProviderFileVersion head = file.Versions.GetHead();
 				Assert.Equal("2", head.VersionNumber.Name);
-				ArrayList diffs = new ArrayList();
-				foreach (LineDiff d in head.Diffs)
-					diffs.Add(string.Format("{0}-{1}/{2}-{3}", d.oldLineStart, d.oldLineEnd, d.newLineStart, d.newLineEnd));
 				// b -> B changes line 2; d is added as line 4.
-				Assert.Equal(new object[] { "2-2/2-2", "4--1/4-4" }, diffs.ToArray());
+				Assert.Equal("2-2/2-2 4--1/4-4", VersionControlTests.Describe(head.Diffs));
 			}
 			finally
 			{

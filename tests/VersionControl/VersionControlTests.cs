@@ -29,7 +29,7 @@ namespace DalteNex.Tests.VersionControl
 		}
 
 		// "oldStart-oldEnd/newStart-newEnd" for each diff
-		static string Describe(LineDiffCollectionReadOnly diffs)
+		internal static string Describe(LineDiffCollectionReadOnly diffs)
 		{
 			ArrayList s = new ArrayList();
 			foreach (LineDiff d in diffs)
