@@ -1107,7 +1107,7 @@ namespace DalteNex.Util {
 					string path2 = Combine( path.Trim( new char[] { '"' } ) , file );
 					if ( File.Exists( path2 ) )
 					{
-						return NormalizePath( path2 );
+						return NormalizePath( path2 ).Replace( '\\' , Path.DirectorySeparatorChar );
 					}
 				}
 				catch ( Exception x )

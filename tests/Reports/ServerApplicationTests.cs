@@ -1,6 +1,5 @@
 using System;
 using System.Data.Odbc;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -143,17 +142,6 @@ namespace DalteNex.Tests.Reports {
 			Assert.Equal(2, Scalar("SELECT count(*) FROM FILES"));
 		}
 
-		// Runs the real cvs client on a local repository.
-		private static void Cvs(string workDir, string repo, params string[] args) {
-			ProcessStartInfo psi = new ProcessStartInfo("cvs", "-Q -d " + repo + " " + String.Join(" ", args));
-			psi.WorkingDirectory = workDir;
-			psi.UseShellExecute = false;
-			using (Process p = Process.Start(psi)) {
-				p.WaitForExit();
-				Assert.Equal(0, p.ExitCode);
-			}
-		}
-
 		private static string LocOf(string version) {
 			using (DatabaseConnection db = PostgresProvider.GetCodeReportsStandardConnection(false, DatabaseName)) {
 				return db.ExecuteScalar("SELECT loc.lines || ',' || added || ',' || removed || ',' || changed FROM loc, versions WHERE loc.version_id = versions.version_id AND versions.version_name = '" + version + "'").ToString();
@@ -164,13 +152,13 @@ namespace DalteNex.Tests.Reports {
 		public void SecondUpdate_OfACvsFile_KeepsThePreviousHeadsLineChanges() {
 			// f.txt: 1.1 has 2 lines, 1.2 changes one and adds 4
 			string repo = Path.Combine(_work, "repo");
-			Cvs(_work, repo, "init");
+			DalteNex.Tests.VersionControl.ProvidersCvsTests.Cvs(_work, repo, "init");
 			File.WriteAllLines(Path.Combine(_sources, "f.txt"), new string[] { "a", "b" });
-			Cvs(_sources, repo, "import", "-m", "first", "mod", "vendor", "start");
-			Cvs(_work, repo, "checkout", "mod");
+			DalteNex.Tests.VersionControl.ProvidersCvsTests.Cvs(_sources, repo, "import", "-m", "first", "mod", "vendor", "start");
+			DalteNex.Tests.VersionControl.ProvidersCvsTests.Cvs(_work, repo, "checkout", "mod");
 			string mod = Path.Combine(_work, "mod");
 			File.WriteAllLines(Path.Combine(mod, "f.txt"), new string[] { "a", "B", "c", "d", "e", "f" });
-			Cvs(mod, repo, "commit", "-m", "second", "f.txt");
+			DalteNex.Tests.VersionControl.ProvidersCvsTests.Cvs(mod, repo, "commit", "-m", "second", "f.txt");
 			ReportConfiguration config = new ReportConfiguration();
 			config.Title = "Cvs";
 			config.Description = "cvs files";
@@ -187,7 +175,7 @@ namespace DalteNex.Tests.Reports {
 
 			Thread.Sleep(1100);
 			File.AppendAllText(Path.Combine(mod, "f.txt"), "g\n");
-			Cvs(mod, repo, "commit", "-m", "third", "f.txt");
+			DalteNex.Tests.VersionControl.ProvidersCvsTests.Cvs(mod, repo, "commit", "-m", "third", "f.txt");
 			DalteNex.Reports.Main.Init();
 			DatabaseUpdate.Update(null, DalteNex.Reports.Main.Configurations, false, false);
 

@@ -19,7 +19,7 @@ namespace DalteNex.Tests.VersionControl
 		}
 
 		// Runs the real cvs client against the given repository.
-		static void Cvs(string workDir, string repo, params string[] args)
+		internal static void Cvs(string workDir, string repo, params string[] args)
 		{
 			ProcessStartInfo psi = new ProcessStartInfo("cvs", "-Q -d " + repo + " " + string.Join(" ", args));
 			psi.WorkingDirectory = workDir;

@@ -63,7 +63,6 @@ namespace DalteNex.VersionControl.ClearCase {
 					}
 					else
 					{
-						_cleartoolPath = _cleartoolPath.Replace('\\', Path.DirectorySeparatorChar);
 						CmdExec("-ver", null, null);
 					}
 				}

@@ -76,8 +76,6 @@ namespace DalteNex.VersionControl.PlugIn
 								+ "1. the absolute path to an executable file or\n"
 								+ "2. an executable in your %PATH% environment variable");
 				}
-				// SearchPath answers with backslashes: off Windows, the program is started by its '/' path.
-				_exePath = _exePath.Replace('\\', Path.DirectorySeparatorChar);
 			}
 		}
 

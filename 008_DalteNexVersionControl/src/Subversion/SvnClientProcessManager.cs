@@ -172,7 +172,6 @@ namespace DalteNex.VersionControl.Subversion {
                             "Please install the client.  The latest version can be found here:\n\n" +
                             svnClientInstallerUrl);
                     }
-                    _svnClientPath = _svnClientPath.Replace('\\', Path.DirectorySeparatorChar);
                     // add local check for existence (it's small and fast) and log version information, catch all exceptions
                     try {
                         string stdout, stderr;
