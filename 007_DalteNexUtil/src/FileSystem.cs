@@ -1105,6 +1105,9 @@ namespace DalteNex.Util {
 					// Quotes around PATH entries are removed. The first existing match is returned
 					// normalized, and null means it was not found.
 					string path2 = Combine( path.Trim( new char[] { '"' } ) , file );
+					// Off Windows a program has no ".exe": "svn.exe" is found as "svn".
+					if ( ! File.Exists( path2 ) && Path.DirectorySeparatorChar == '/' && path2.EndsWith( ".exe" ) )
+						path2 = path2.Substring( 0 , path2.Length - 4 );
 					if ( File.Exists( path2 ) )
 					{
 						return NormalizePath( path2 ).Replace( '\\' , Path.DirectorySeparatorChar );

@@ -56,7 +56,7 @@ namespace DalteNex.VersionControl.ClearCase {
 				{
 					// Looked up once. On success, "-ver" is run at once so that CmdExec can hand
 					// its output to the version parsing.
-					_cleartoolPath = FileSystem.SearchPath(Path.DirectorySeparatorChar == '/' ? "cleartool" : "cleartool.exe", false);
+					_cleartoolPath = FileSystem.SearchPath("cleartool.exe", false);
 					if (_cleartoolPath == null)
 					{
 						Log.Write(LogLevel.Error, "Could not find cleartool.exe");

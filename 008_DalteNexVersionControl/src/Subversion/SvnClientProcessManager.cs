@@ -165,7 +165,7 @@ namespace DalteNex.VersionControl.Subversion {
         internal static string SvnClientPath {
             get {
                 if (_svnClientPath == null) {
-                    _svnClientPath = FileSystem.SearchPath(Path.DirectorySeparatorChar == '/' ? "svn" : "svn.exe", true);
+                    _svnClientPath = FileSystem.SearchPath("svn.exe", true);
                     if (_svnClientPath == null) {
                         throw new ApplicationException(
                             "Could not find Subversion command-line client (svn.exe).\n\n" +
