@@ -34,6 +34,7 @@ namespace DalteNex.VersionControl.Vault31
 
 		public bool SetEnabledness()
 		{
+			MyValidate();
 			return true;
 		}
 
@@ -94,6 +95,7 @@ namespace DalteNex.VersionControl.Vault31
 			this.textBoxHost.Name = "textBoxHost";
 			this.textBoxHost.Size = new System.Drawing.Size(280, 23);
 			this.textBoxHost.TabIndex = 1;
+			this.textBoxHost.TextChanged += new System.EventHandler(this.textBox_TextChanged);
 			// 
 			// checkBoxSsl
 			// 
@@ -151,6 +153,7 @@ namespace DalteNex.VersionControl.Vault31
 			this.textBoxRepository.Name = "textBoxRepository";
 			this.textBoxRepository.Size = new System.Drawing.Size(280, 23);
 			this.textBoxRepository.TabIndex = 8;
+			this.textBoxRepository.TextChanged += new System.EventHandler(this.textBox_TextChanged);
 			// 
 			// buttonList
 			// 
@@ -183,6 +186,22 @@ namespace DalteNex.VersionControl.Vault31
 		#endregion
 
 		#region Event handlers
+
+		private void textBox_TextChanged(object sender, System.EventArgs e)
+		{
+			MyValidate();
+		}
+
+		private void MyValidate()
+		{
+			// Until the panel sits in the connection editor there is no OK button to set; the
+			// editor's AcceptButton is its OK button.
+			Button ok = (ParentForm == null) ? null : ParentForm.AcceptButton as Button;
+			if (ok != null)
+			{
+				ok.Enabled = (textBoxHost.Text.Trim().Length > 0) && (textBoxRepository.Text.Trim().Length > 0);
+			}
+		}
 
 		private void buttonList_Click(object sender, System.EventArgs e)
 		{
