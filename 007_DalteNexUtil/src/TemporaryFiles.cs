@@ -35,7 +35,11 @@ namespace DalteNex.Util
 					try
 					{
 						if (File.Exists(path))
+						{
+							// Opening it alone fails while it is still open, here as on Windows.
+							using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None)) { }
 							File.Delete(path);
+						}
 						_paths.RemoveAt(i);
 					}
 					catch (Exception ex)

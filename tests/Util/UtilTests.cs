@@ -32,6 +32,26 @@ namespace DalteNex.Tests.Util
 		}
 
 		[Fact]
+		public void DeleteTemporariesKeepsAFileListStillBeingWritten()
+		{
+			PathListOnDisk list = new PathListOnDisk();
+			try
+			{
+				list.AddFile("/src/a.cs");
+				TemporaryFiles.DeleteTemporaries();
+				list.AddFile("/src/b.cs");
+				ArrayList read = new ArrayList();
+				foreach (string p in list)
+					read.Add(p);
+				Assert.Equal(new string[] { "/src/a.cs", "/src/b.cs" }, (string[])read.ToArray(typeof(string)));
+			}
+			finally
+			{
+				list.Dispose();
+			}
+		}
+
+		[Fact]
 		public void IniFileReadsSectionsFiltersAndIncludes()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
