@@ -9,7 +9,9 @@
 //   ls [-vob_only] [-recurse] [-long|-short] [-nxname] path
 //                                      one line per element in the folder (or the element itself):
 //                                      "version  <path>@@<version>  Rule: \main\LATEST", the version the
-//                                      view selects; a file with no versions is a "view private object"
+//                                      view selects; a file with no versions is a "view private object";
+//                                      a subfolder is "directory version  <path>@@\main\LATEST" (folders
+//                                      are not versioned in the store)
 //   lshistory -fmt F path              the element's versions, newest first
 //   lshistory -recurse -fmt F -since dd-MMMM-yyyy path
 //                                      the versions made since that day of every element under path
@@ -295,6 +297,8 @@ namespace DalteNex.Stubs.ClearCase
 			foreach (string dir in dirs)
 				if (dir.EndsWith(StoreSuffix))
 					Ls(dir.Substring(0, dir.Length - StoreSuffix.Length), false);
+				else
+					Console.WriteLine("{0,-23}{1}{2}\\main\\LATEST     Rule: \\main\\LATEST", "directory version", dir, StoreSuffix);
 			if (recurse)
 				foreach (string dir in dirs)
 					if (!dir.EndsWith(StoreSuffix))
