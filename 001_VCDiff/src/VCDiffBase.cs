@@ -460,6 +460,9 @@ namespace VCDiff {
 				return false;
 			}
 
+			// The delta length counts every byte that follows it, from the window size on
+			ulong deltaStart = windowAccessor.GetPosition ();
+
 			// Read the window size
 			if (!windowAccessor.Read (out size)) {
 				return false;
@@ -472,7 +475,7 @@ namespace VCDiff {
 			}
 
 			// Skip ahead to the next window
-			windowAccessor.Seek (deltaLength, System.IO.SeekOrigin.Current);
+			windowAccessor.Seek (deltaStart + deltaLength, System.IO.SeekOrigin.Begin);
 			return true;
 		}
 
