@@ -48,9 +48,13 @@ namespace VCDiff
 
 			dataBytes = new byte[length];
 			
-			// A single Read call can return fewer bytes than asked even before end of stream, and
-			// that short read counts as a failure here.
-			if ((ulong)DataStream.Read(dataBytes, 0, (int)length) == length)
+			// A single Read call can return fewer bytes than asked even before end of stream, so
+			// reading continues until the block is full or the stream ends.
+			int total = 0;
+			int count;
+			while (total < (int)length && (count = DataStream.Read(dataBytes, total, (int)length - total)) > 0)
+				total += count;
+			if ((ulong)total == length)
 				return true;
 
 			return false;
