@@ -182,13 +182,13 @@ namespace DalteNex.Data
 		{
 			// Row limit 1 means at most one row is loaded just to test emptiness.
 			var outData = ExecuteDataSet(string.Format("SELECT * FROM {0}", tableName), 1);
-			return outData.Tables[0].Rows.Count < 1;
+			return outData.Tables.Count == 0 || outData.Tables[0].Rows.Count < 1;
 		}
 
 		public bool DoRowsExist(string tableName, string whereClause)
 		{
 			var outData = ExecuteDataSet(string.Format("SELECT * FROM {0} {1}", tableName, whereClause), 1);
-			return outData.Tables[0].Rows.Count >= 1;
+			return outData.Tables.Count > 0 && outData.Tables[0].Rows.Count >= 1;
 		}
 
 		public int GetNumRows(string tableName)
