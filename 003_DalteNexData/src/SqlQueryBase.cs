@@ -59,7 +59,10 @@ namespace DalteNex.Data
 
 			// Only the first FROM is used; for example "UPDATE a SET x=t.x FROM h t" becomes
 			// "UPDATE a SET x=t.x FROM a, h t".
-			var fromIndex = updateCommand.ToUpper().IndexOf("FROM") + 4;
+			var fromMatch = Regex.Match(updateCommand, @"\bFROM\b", RegexOptions.IgnoreCase);
+			if (!fromMatch.Success)
+				return updateCommand;
+			var fromIndex = fromMatch.Index + 4;
 			return updateCommand.Insert(fromIndex, " " + tableName + ",");
 		}
 
