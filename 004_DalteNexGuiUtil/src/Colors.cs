@@ -98,10 +98,10 @@ public sealed class Colors {
         float b = c.B/255.0f;
         float h,s,v;
         RGBtoHSV(r,g,b,out h, out s, out v);
-        // Black and grey come back unchanged, since their hue is undefined and a new value would
-        // change nothing in HSV.
+        // Black and grey have an undefined hue; with zero saturation the new value sets all three
+        // components alike.
         if (h<0 || s<=0)
-            return c;
+            h = 0;
         // else
         v = val;
         HSVtoRGB(out r,out g,out b, h,s,v);
