@@ -134,6 +134,8 @@ namespace DalteNex.GuiUtil
             ArrayList nodes = new ArrayList();
 
             this.BeginUpdate();
+            try
+            {
 
             foreach (String fullPath in fullPaths)
             {
@@ -184,7 +186,11 @@ namespace DalteNex.GuiUtil
                 }
             }
 
-            this.EndUpdate();
+            }
+            finally
+            {
+                this.EndUpdate();
+            }
 
             // Checking happens after EndUpdate, and each check also sets the node's loaded
             // children through OnAfterCheck, skipping excluded ones.
