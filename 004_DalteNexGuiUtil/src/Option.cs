@@ -335,6 +335,7 @@ public class Option
 			case OptionType.TimeSpan :
 			case OptionType.Font :
 			case OptionType.NameValuePairs :
+			case OptionType.StringHash :
 				writer.Write(ValueAsString);
 				break;
 		}
@@ -357,6 +358,7 @@ public class Option
 			case OptionType.TimeSpan :
 			case OptionType.Font :
 			case OptionType.NameValuePairs :
+			case OptionType.StringHash :
 				ValueAsString = reader.ReadString();
 				break;
 		}
@@ -821,11 +823,11 @@ public class Option
 			public ComboTie(Control label, Control widget, Option opt) : base(label, widget, opt) {}
 			public override void SetControlFromOption()
 			{
-				((ComboBox)control).SelectedText = option.ValueAsString;
+				((ComboBox)control).Text = option.ValueAsString;
 			}
 			public override void SetOptionFromControl()
 			{
-				option.ValueAsString = ((ComboBox)control).SelectedText;
+				option.ValueAsString = ((ComboBox)control).Text;
 			}
 		}
 	}
