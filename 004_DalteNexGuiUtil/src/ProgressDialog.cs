@@ -456,6 +456,12 @@ namespace DalteNex.GuiUtil
         /// </summary>
         private void RefreshDisplay()
         {
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(new MethodInvoker(RefreshDisplay));
+                return;
+            }
+
             UpdateDisplay();
 
             DateTime nowTime = DateTime.UtcNow;
@@ -515,6 +521,12 @@ namespace DalteNex.GuiUtil
 
         public void Flush()
         {
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(new MethodInvoker(Flush));
+                return;
+            }
+
             RefreshDisplay();
 
             // Update processes pending paint messages right away after the Refresh decision.
@@ -636,7 +648,10 @@ namespace DalteNex.GuiUtil
         {
             Log.Write("progress", "finished");
             // Closing ends the ShowDialog loop when the dialog runs on ProgressThread.
-            this.Close();
+            if (this.InvokeRequired)
+                this.BeginInvoke(new MethodInvoker(Close));
+            else
+                this.Close();
         }
 
         #region Cancel button
