@@ -190,8 +190,8 @@ namespace DalteNex.GuiUtil
 			{
 				targetPosition.Width=Util.Parse.ToInteger(_options.SavedWidths[FormClass],0);
 				targetPosition.Height=Util.Parse.ToInteger(_options.SavedHeights[FormClass],0);
-				targetPosition.X=Util.Parse.ToInteger(_options.SavedPositionsX[FormClass],0);
-				targetPosition.Y=Util.Parse.ToInteger(_options.SavedPositionsY[FormClass],0);
+				targetPosition.X=Util.Parse.ToInteger(_options.SavedPositionsX[FormClass],int.MinValue);
+				targetPosition.Y=Util.Parse.ToInteger(_options.SavedPositionsY[FormClass],int.MinValue);
 				//if this form can be sized by the user, remember its past preference
 				if (IsResizable)
 				{
@@ -230,7 +230,7 @@ namespace DalteNex.GuiUtil
 				//in the next `if` structure, we continue with Manual POSITION
 				startPosition=FormStartPosition.Manual;
 			}
-			else if (startPosition!=FormStartPosition.Manual && _options!=null)
+			else if (startPosition!=FormStartPosition.Manual && _options!=null && targetPosition.X!=int.MinValue && targetPosition.Y!=int.MinValue)
 			{
 				currentPosition.X=targetPosition.X;
 				currentPosition.Y=targetPosition.Y;
@@ -253,6 +253,12 @@ namespace DalteNex.GuiUtil
 				StartPosition=FormStartPosition.Manual;
 				FormUtil.PositionOnDesktop(this,currentPosition,!StartsHidden);
 			}
+			else
+			{
+				// With no saved position the requested placement is left to WinForms, but a
+				// saved size still applies.
+				Size=currentPosition.Size;
+			}
 		}
 
 		/// <summary>
@@ -272,6 +278,9 @@ namespace DalteNex.GuiUtil
 			// PositionOnDesktop.
 			StartsHidden=false;
 
+			// With no saved position SmartPosition leaves the placement to CenterScreen, which
+			// WinForms applies only while the handle is created, so the form is centred here first.
+			CenterToScreen();
 			SmartPosition(FormStartPosition.CenterScreen);
 		}
 
