@@ -90,7 +90,7 @@ namespace DalteNex.Reports {
         public override bool Equals(object x) {
             // Any object whose ToString gives the same text counts as equal, not just another
             // DatabaseConfiguration.
-            return ToString() == x.ToString();
+            return x != null && ToString() == x.ToString();
         }
 
         public int CompareTo(object x) {
