@@ -490,15 +490,19 @@ namespace DalteNex.Util.DataStore
 			// if not supported, copy the hard way...
 			Stream srcRead = null;
 			Stream dstWrite = null;
+			bool copied = false;
 			try {
 				srcRead = LoadPageStream (srcPage);
 				dstWrite = GetPageWriter (dstPage);
 				Streams.CopyStream (dstWrite, srcRead);
+				copied = true;
+				dstWrite.Close ();
 			} finally {
 				// Each close has its own try, so a failure in closing one stream still lets the
-				// other close. Closing the destination stream is what commits the new page.
+				// other close. Closing the destination stream is what commits the new page, so it
+				// is closed only after a complete copy, and a failure to commit is passed on.
 				try {
-					if (dstWrite != null)
+					if (dstWrite != null && copied)
 						dstWrite.Close ();
 				} catch {
 				}
@@ -540,16 +544,21 @@ namespace DalteNex.Util.DataStore
 			Log.Write (LogLevel.DEBUG, "CopyPage: from {0}: to {1}: {2}", src, dst, pageInfo);
 			Stream srcRead = null;
 			Stream dstWrite = null;
+			bool copied = false;
 			try {
 				srcRead = src.LoadPageStream (pageInfo);
-				// Writing by name deletes any destination page with that name and gives the copy a
-				// fresh content id.
-				dstWrite = dst.GetPageWriter (pageInfo.Name);
+				// Any destination page with that name is deleted first, and the copy keeps the
+				// content id of the source page.
+				dstWrite = dst.StartPageWrite (pageInfo, true);
 				Streams.CopyStream (dstWrite, srcRead);
+				copied = true;
+				dstWrite.Close ();
 				return;
 			} finally {
+				// As in the other CopyPage, the destination is closed (and so committed) only
+				// after a complete copy.
 				try {
-					if (dstWrite != null)
+					if (dstWrite != null && copied)
 						dstWrite.Close ();
 				} catch {
 				}
@@ -738,6 +747,9 @@ namespace DalteNex.Util.DataStore
 			}
 			public override void Close ()
 			{
+				if (_closed)
+					return;
+				_closed = true;
 				base.Close ();
 				// The base stream is closed before the page is recorded; the inner stream is still
 				// passed on for the implementation to finish the page.
@@ -745,6 +757,7 @@ namespace DalteNex.Util.DataStore
 			}
 			Repository _repo;
 			PageInfo _page;
+			bool _closed;
 		}
 	}
 }
