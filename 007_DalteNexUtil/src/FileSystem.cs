@@ -310,7 +310,7 @@ namespace DalteNex.Util {
 		public static bool IsAbsoluteWindowsPath(string path) {
 			// A leading slash counts only when it is doubled, as in UNC paths; a single one is not
 			// absolute on Windows.
-			return IsAbsolutePath(path) && ((path[0] != '\\' && path[0] != '/') || path[1] == path[0]);
+			return IsAbsolutePath(path) && ((path[0] != '\\' && path[0] != '/') || (path.Length > 1 && path[1] == path[0]));
 		}
 
 		public static string Combine(string a, string b, char separator)
