@@ -85,7 +85,7 @@ namespace DalteNex.Util
             s2 += s1;
             s1 += (data >> 16) & 0xFF;
             s2 += s1;
-            s1 += data & 0xFF;
+            s1 += (data >> 24) & 0xFF;
             s2 += s1;
             return (s2 % 65521) << 16 | s1 % 65521;
         }
