@@ -101,7 +101,10 @@ namespace DalteNex.Util
 		}
 		public void AddRange(IntArray x)
 		{
-			AddRange(x.v);
+			int count = x.n;
+			Expand(count);
+			Array.Copy(x.v, 0, v, n, count);
+			n += count;
 		}
 		/// <summary>Inserts on element, at the specified index, moving all elements from it forward
 		/// by one</summary>
@@ -186,7 +189,7 @@ namespace DalteNex.Util
 			{
 				// Increase the size of the array exponentially until doubleTo,
 				// beyond this point increase linearlly.
-				int total = v.Length;
+				int total = Math.Max(v.Length, 1);
 				while (total < required)
 					if (total < doubleTo)
 						total *= 2;
