@@ -385,7 +385,7 @@ namespace DalteNex.Util.MiniWebServer
 		/// Read the request body in pieces, so storage grows only with the data actually received
 		/// </summary>
 		/// <param name="sr">reader for the request</param>
-		/// <param name="length">number of characters to read</param>
+		/// <param name="length">number of bytes to read</param>
 		/// <returns>the body</returns>
 		private static string ReadContent (StreamReader sr, int length)
 		{
@@ -393,15 +393,18 @@ namespace DalteNex.Util.MiniWebServer
 			// The buffer is capped at 4096 characters, so a large declared length does not by
 			// itself allocate a large buffer.
 			char[] buf = new char[Math.Min (length, 4096)];
-			while (sb.Length < length) {
-				// The length counts characters rather than bytes, because the body is read through
-				// a UTF-8 decoder.
-				int n = sr.Read (buf, 0, Math.Min (buf.Length, length - sb.Length));
+			int bytesRead = 0;
+			Encoder enc = Encoding.UTF8.GetEncoder ();
+			while (bytesRead < length) {
+				// The length counts bytes; the characters decoded through the UTF-8 reader are
+				// measured back in UTF-8 bytes.
+				int n = sr.Read (buf, 0, Math.Min (buf.Length, length - bytesRead));
 				if (n <= 0) {
 					// A connection that closes before the stated length is reached ends the
 					// request with an exception.
 					throw new EndOfStreamException ();
 				}
+				bytesRead += enc.GetByteCount (buf, 0, n, false);
 				sb.Append (buf, 0, n);
 			}
 			return sb.ToString ();
