@@ -44,8 +44,8 @@ namespace DalteNex.Util {
 
     public void AddFile(string fullPath) { 
       if (_writer == null) {
-        _listFile = TemporaryFiles.GetTemporaryPath("txt");
-        _writer = new StreamWriter(_listFile);
+        if (_listFile == null) { _listFile = TemporaryFiles.GetTemporaryPath("txt"); }
+        _writer = new StreamWriter(_listFile, true);
       }
 
       int prefixDirs;
@@ -116,6 +116,8 @@ namespace DalteNex.Util {
     }
 
     ~PathListOnDisk() {
+      // The writer may already be finalized, so it is not flushed here.
+      _writer = null;
       Dispose();
     }
 
