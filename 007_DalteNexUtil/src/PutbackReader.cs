@@ -316,12 +316,13 @@ namespace DalteNex.Util
 				leastFound = Int32.MaxValue;
 				foundMarkerIndex = -1;
 
-				// Searches only up to the best hit so far, so a later marker must start before it
-				// to win; on a tie the lowest-numbered marker wins because the loop runs from the
-				// end.
+				// Searches only up to where a marker starting at the best hit so far would end, so a
+				// later marker must start before that hit to win, even when it runs past it; on a tie
+				// the highest-numbered marker wins because the loop runs from the end (RcsFile lists
+				// "\r\n" after "\r" for this).
 				for (int i = markerBytes.Length; i-- > 0; /* */)
 				{
-					currFound = FindInBuffer(markerBytes[i], a, leastFound == Int32.MaxValue? b : leastFound );
+					currFound = FindInBuffer(markerBytes[i], a, leastFound == Int32.MaxValue? b : Math.Min(b, leastFound + markerBytes[i].Length) );
 					if (currFound >= 0 && currFound < leastFound)
 					{
 						leastFound = currFound;
