@@ -17,6 +17,11 @@ namespace DalteNex.Util
         {
         }
 
+        protected override void OnClearComplete()
+        {
+            _exists = new IntArray();
+        }
+
 
         public Set(SerializationInfo info, StreamingContext context)
         {
