@@ -353,9 +353,10 @@ namespace DalteNex.Util
 				if (DeriveFromOpenWithList( key.OpenSubKey("OpenWithList", false) ))
 					return true;
 
-			// A key with no default value throws here; Get does not catch this, so the exception
-			// reaches the caller.
-			return DeriveFromType( key.GetValue("").ToString(), ForEdit );
+			// A key with no default value has no prog id to follow, so the search of this key
+			// ends without a command.
+			object progId = key.GetValue("");
+			return progId != null && DeriveFromType( progId.ToString(), ForEdit );
 		}
 
 		bool DeriveFromExplorerOverride()
