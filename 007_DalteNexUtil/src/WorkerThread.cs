@@ -52,7 +52,7 @@ namespace DalteNex.Util
 		{
 			_proc = jobCallback;
 			_userdata = userdata;
-			_eventPulse = new AutoResetEvent(waitFirst);
+			_eventPulse = new AutoResetEvent(!waitFirst);
 		}
 
 		/// <summary>
