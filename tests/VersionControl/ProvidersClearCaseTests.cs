@@ -108,5 +108,24 @@ namespace DalteNex.Tests.VersionControl
 				Assert.Equal(new object[] { "ccview/vob1/f.txt" }, List(provider.EnumerateServerPaths("ccview", new DateTime(2024, 3, 6), DateTime.MaxValue)));
 			});
 		}
+
+		[Fact]
+		public void ClearCaseProviderListsElementsSinceTheEarliestDateUnderAGermanCulture()
+		{
+			WithView(delegate(string view, Provider provider)
+			{
+				// cleartool reads English month names whatever the program's culture.
+				System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+				System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				try
+				{
+					Assert.Equal(new object[] { "ccview/vob1/f.txt" }, List(provider.EnumerateServerPaths("ccview", new DateTime(2024, 3, 6), DateTime.MaxValue)));
+				}
+				finally
+				{
+					System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+				}
+			});
+		}
 	}
 }

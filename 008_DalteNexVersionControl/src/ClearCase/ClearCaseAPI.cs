@@ -331,7 +331,7 @@ namespace DalteNex.VersionControl.ClearCase {
 		public string LsHistorySince(string sourcePath, DateTime earliestTime) {
 			// The date is formatted as, for example, "05-March-2024" and passed unquoted after
 			// -since.
-			string time = earliestTime.ToString("dd-MMMM-yyyy");
+			string time = earliestTime.ToString("dd-MMMM-yyyy", System.Globalization.CultureInfo.InvariantCulture);
 			string cmdLine = "lshistory -recurse -fmt \"%[object_kind]p\\t%En\\t%Vn\\n\" -since " + time + " \"" + sourcePath + "\"";
 			if (CmdExec(cmdLine)) {
 				return CmdOutput;
