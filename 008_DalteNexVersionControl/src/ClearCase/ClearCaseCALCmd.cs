@@ -64,6 +64,7 @@ namespace DalteNex.VersionControl.ClearCase {
 					else
 					{
 						CmdExec("-ver", null, null);
+						ParseVersionInfo(new string[] { _cmdOutput });
 					}
 				}
 				return _cleartoolPath;
