@@ -63,6 +63,7 @@ namespace DalteNex.VersionControl.ClearCase
 
 		public void SetHead(string checkedOut, string head)
 		{
+			_checkedOut = checkedOut;
 			_head = head;
 		}
 
@@ -331,7 +332,7 @@ namespace DalteNex.VersionControl.ClearCase
 				if (r1.IsLocal)
 					return -1;
 				else
-					return 0;
+					return -1;
 
 			for (int i = 0; i < History.Length; i++)
 			{
