@@ -88,6 +88,38 @@ namespace DalteNex.Tests.VersionControl
 		}
 
 		[Fact]
+		public void CvsProviderReadsRcsFilesWithCrLfLineEndings()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			try
+			{
+				string repo = MakeRepository(dir);
+				// The archive as a copy through a Windows tool leaves it: every line ends in CRLF.
+				string archive = Path.Combine(repo, "mod", "f.txt,v");
+				File.SetAttributes(archive, FileAttributes.Normal);
+				File.WriteAllText(archive, File.ReadAllText(archive).Replace("\n", "\r\n"));
+
+				CvsProvider iProvider = new CvsProvider();
+				iProvider.Connection = new CvsConnection(":local:" + repo);
+				Exception failure = null;
+				System.Threading.Thread reader = new System.Threading.Thread(delegate()
+				{
+					try { AssertHeadDiffs(new Provider(iProvider)); }
+					catch (Exception e) { failure = e; }
+				});
+				reader.IsBackground = true;
+				reader.Start();
+				Assert.True(reader.Join(TimeSpan.FromSeconds(60)), "reading the archive did not end");
+				if (failure != null)
+					throw failure;
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
 		public void CvsProviderWithACheckoutRunsTheCvsClientForLogAndDiffs()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

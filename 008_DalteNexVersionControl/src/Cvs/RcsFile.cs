@@ -425,8 +425,13 @@ namespace DalteNex.VersionControl.Cvs
 			int i;
 			StringHash rval = new StringHash ();
 			// A header block ends at the first blank line, so the read stops at two consecutive
-			// newlines.
-			string lump = reader.ReadToMarker ('\n', '\n');
+			// line endings of the same style (LF, CR or CRLF).
+			string lump = reader.ReadToMarkers (new char [] []
+			{
+				new char [] { '\n', '\n' },
+				new char [] { '\r', '\n', '\r', '\n' },
+				new char [] { '\r', '\r' }
+			});
 
 			foreach (string line in lump.Split (';'))
 			{
