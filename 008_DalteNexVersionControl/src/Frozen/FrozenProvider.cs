@@ -58,7 +58,8 @@ namespace DalteNex.VersionControl.Frozen
                     if (progress != null)
                         progress.Activity = "Saving file " + (++n) + " of " + files.Count + "\n" + file.FullName;
 
-                    this._connection.FreezeFile(file, earliestChange, progress);
+                    if (this._connection.GetFrozenFile(file.FullName) == null)
+                        this._connection.FreezeFile(file, earliestChange, progress);
 
                     if (progress != null)
                         progress.CompleteSteps(1);
