@@ -315,6 +315,8 @@ namespace DalteNex.VersionControl
 			if (localFiles != null && localFiles.Count > 0)
 			{
 				IProgressProvider progress = ProgressDialog.CreateProgressDialog(this);
+				try
+				{
 				progress.Activity = "Adding files...";
 
 				ProviderFileCollectionReadOnly loadedFiles = Provider.LoadFilesFromLocalPath(localFiles, false, progress);
@@ -357,7 +359,17 @@ namespace DalteNex.VersionControl
 					}
 				}
 
-				progress.Finished();
+				}
+				catch (System.Exception e1)
+				{
+					string statusText = "Error adding files: " + e1.Message;
+					Log.Write(LogLevel.Error, "ModifiedFilePicker: {0}", statusText);
+					progress.Action = statusText;
+				}
+				finally
+				{
+					progress.Finished();
+				}
 			}
 		}
 
