@@ -88,6 +88,33 @@ namespace DalteNex.Tests.VersionControl
 		}
 
 		[Fact]
+		public void PvcsProviderReadsAFileWhosePathHasASpace()
+		{
+			string database = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			try
+			{
+				CheckIn(database, "/src/my file.txt", "a\n", "a\nb\n");
+				PvcsProvider iProvider = new PvcsProvider();
+				iProvider.Connection = Connect(database);
+				Provider provider = new Provider(iProvider);
+
+				ArrayList paths = new ArrayList();
+				IEnumerator en = provider.EnumerateServerPaths("/", true, false, true);
+				while (en.MoveNext())
+					paths.Add(en.Current);
+				Assert.Equal(new object[] { "/src/my file.txt" }, paths.ToArray());
+
+				ProviderFile file = provider.GetServerFile("/src/my file.txt", null);
+				ProviderFileVersion head = (ProviderFileVersion)Assert.Single(file.Versions);
+				Assert.Equal("a\nb\n", Encoding.ASCII.GetString(head.LoadContent()));
+			}
+			finally
+			{
+				Directory.Delete(database, true);
+			}
+		}
+
+		[Fact]
 		public void PcliFailuresAreErrors_ButAMissingPathJustDoesNotExist()
 		{
 			string database = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

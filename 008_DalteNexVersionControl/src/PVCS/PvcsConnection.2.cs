@@ -63,6 +63,26 @@ namespace DalteNex.VersionControl.PVCS
 		public void GetObjectData(SerializationInfo s, StreamingContext context)
 		{
 			s.AddValue("idx", _idx);
+			if (object.ReferenceEquals(this, _local))
+				s.SetType(typeof(LocalReference));
+		}
+
+		[Serializable]
+		private sealed class LocalReference : IObjectReference, ISerializable
+		{
+			private LocalReference(SerializationInfo s, StreamingContext context)
+			{
+			}
+
+			public void GetObjectData(SerializationInfo s, StreamingContext context)
+			{
+				s.AddValue("idx", _local._idx);
+			}
+
+			public object GetRealObject(StreamingContext context)
+			{
+				return _local;
+			}
 		}
 
 		#endregion
@@ -125,8 +145,8 @@ namespace DalteNex.VersionControl.PVCS
 		}
 
 		/// <summary>
-		/// Arguments and paths are joined with single spaces and no quoting, so a path that
-		/// contains spaces splits into several tokens.
+		/// Arguments and paths are joined with single spaces; a path that contains spaces
+		/// is enclosed in double quotes.
 		/// </summary>
 		public string GetCommandLine()
 		{
@@ -141,7 +161,10 @@ namespace DalteNex.VersionControl.PVCS
 
 			foreach(IProviderFile file in Files)
 			{
-				sb.Append(" " + file.FullName);
+				if (file.FullName.IndexOf(' ') >= 0)
+					sb.Append(" \"" + file.FullName + "\"");
+				else
+					sb.Append(" " + file.FullName);
 			}
 
 			return sb.ToString();

@@ -325,15 +325,15 @@ namespace DalteNex.VersionControl.PVCS
 			}
 			if(recursive || !subObjects)
 			{
-				command.Arguments.Add(serverRootPath);
+				command.Arguments.Add(Transform.EscapeForCommandLine(serverRootPath));
 			}
 			else if(serverRootPath.EndsWith("/"))
 			{
-				command.Arguments.Add(serverRootPath + "*");
+				command.Arguments.Add(Transform.EscapeForCommandLine(serverRootPath + "*"));
 			}
 			else
 			{
-				command.Arguments.Add(serverRootPath + "/" + "*");
+				command.Arguments.Add(Transform.EscapeForCommandLine(serverRootPath + "/" + "*"));
 			}
 			ArrayList result = new ArrayList();
 			foreach(string path in ExecuteClientLines(new PvcsCommandCollection(command)))

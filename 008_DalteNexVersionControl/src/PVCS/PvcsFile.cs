@@ -96,7 +96,7 @@ namespace DalteNex.VersionControl.PVCS
 			// The -a option names the destination path; the version argument is not passed, so the
 			// command text depends only on path and FullName.
 			cmd.Arguments.Add( "-a" + DalteNex.Util.Transform.EscapeForCommandLine( path ) );
-			cmd.Arguments.Add( this.FullName );
+			cmd.Arguments.Add( DalteNex.Util.Transform.EscapeForCommandLine( this.FullName ) );
 
 			_connection.ExecuteClientString( new PvcsCommandCollection( cmd ) );
 		}
