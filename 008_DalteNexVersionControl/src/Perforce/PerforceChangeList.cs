@@ -305,7 +305,7 @@ namespace DalteNex.VersionControl.Perforce
 				provider = Provider.ComplainAndFixProvider(null);
 				if (provider == null)
 					return null;
-				else if (provider.GetType().GUID != typeof(PerforceProvider).GUID)
+				else if (provider.IProvider.GetType().GUID != typeof(PerforceProvider).GUID)
 					return null;
 				else
 					_conn = (PerforceConnection)provider.Connection;
@@ -320,6 +320,8 @@ namespace DalteNex.VersionControl.Perforce
 					// get the file object with the containing version
 					ProviderFile file = provider.GetServerFile(ver.DepotFilePath,
 						Product.Current.MultiPathCaching, loadVersions, progress);
+					if (file == null)
+						continue;
 					// add it to the results
 					file.Versions.RemoveAllButTwo(file.Versions.FindByVersionNumber(ver));
 					// Trims each file's history down to the changelist version and the one before
