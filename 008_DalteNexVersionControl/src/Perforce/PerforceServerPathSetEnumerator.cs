@@ -48,6 +48,10 @@ namespace DalteNex.VersionControl.Perforce
 				}
 				catch ( PerforceMaxResultsException )
 				{
+					if ( !enumParams.recursive )
+					{
+						throw;
+					}
 					// Lists immediate subdirectories only; this listing may itself fail with the
 					// same exception, which propagates.
 					IEnumerator tempEnum = new PerforceServerPathEnumerator( enumParams.connection,
