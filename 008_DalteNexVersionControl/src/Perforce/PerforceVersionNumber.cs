@@ -272,7 +272,7 @@ namespace DalteNex.VersionControl.Perforce
     /// Extends PerforceVersionNumber to add time-orderable version numbers.
     /// </summary>
     [Serializable()]
-    public class PerforceVersionNumberOrderable : PerforceVersionNumber, IProviderFileVersionNumberOrderable
+    public class PerforceVersionNumberOrderable : PerforceVersionNumber, IProviderFileVersionNumberOrderable, System.Runtime.Serialization.ISerializable
     {
         private System.DateTime _time;
 
@@ -288,6 +288,18 @@ namespace DalteNex.VersionControl.Perforce
         public PerforceVersionNumberOrderable(System.Runtime.Serialization.SerializationInfo info, 
             System.Runtime.Serialization.StreamingContext context) : base(info, context)
         {
+            try {
+                _time = info.GetDateTime("time");
+            } catch (System.Runtime.Serialization.SerializationException) {
+                _time = DateTime.MinValue;
+            }
+        }
+
+        public new void GetObjectData(System.Runtime.Serialization.SerializationInfo info, 
+            System.Runtime.Serialization.StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("time", _time);
         }
 
         internal PerforceVersionNumberOrderable(PerforceConnection conn, int changeList, 
