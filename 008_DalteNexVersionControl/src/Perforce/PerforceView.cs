@@ -363,9 +363,9 @@ namespace DalteNex.VersionControl.Perforce
 
 					// now back up to the first /
 					int slash;
-					// If i is 0 the start index is -1, which LastIndexOf rejects, so a pattern
-					// that starts with a wildcard or regex character throws here.
-					if ((slash = pattern.LastIndexOf('/', i - 1)) >= 0)
+					// If i is 0 there is no literal prefix, so no slash is searched for and an
+					// empty prefix is returned.
+					if (i > 0 && (slash = pattern.LastIndexOf('/', i - 1)) >= 0)
 						return pattern.Substring(0, slash + 1);
 					else
 						return pattern.Substring(0, i);
@@ -376,7 +376,7 @@ namespace DalteNex.VersionControl.Perforce
 			// does not include *, ., or $, which are da bad boys
 			private static bool IsNonPatternChar(char ch)
 			{
-				return Char.IsLetterOrDigit(ch) || Char.IsWhiteSpace(ch) || ch == '/' || ch == '-' || ch == '_';
+				return Char.IsLetterOrDigit(ch) || Char.IsWhiteSpace(ch) || ch == '/' || ch == '-' || ch == '_' || ch == ':';
 			}
 
 			private bool ReplacePatternOnce(ref string find, ref string replace, ref int specialCounter, Regex specialSyntax, string matchPattern)
