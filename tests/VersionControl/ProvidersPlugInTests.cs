@@ -131,6 +131,35 @@ namespace DalteNex.Tests.VersionControl
 		}
 
 		[Fact]
+		public void PlugInFileWithoutChangesDoesNotTakeTheNextFilesChanges()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			byte[] before = File.Exists(SavedFile) ? File.ReadAllBytes(SavedFile) : null;
+			Provider provider = null;
+			try
+			{
+				string config = MakePlugIn(dir);
+				// A file with no check-ins is written as an empty element, as an XML writer does.
+				File.WriteAllText(Path.Combine(dir, "change-xml.sh"), "#!/bin/sh\necho '<changes><file name=\"/src/e.txt\"/>" +
+					"<file name=\"/src/f.txt\"><change file-version=\"1\" author=\"ann\" date=\"2024-01-02T10:00:00Z\">first</change></file></changes>' > \"$1\"\n");
+				CheckIn(dir, "/src/e.txt", 1, "ann", "2024-01-02T10:00:00Z", "first", "x");
+				CheckIn(dir, "/src/f.txt", 1, "ann", "2024-01-02T10:00:00Z", "first", "a");
+
+				PlugInProvider iProvider = new PlugInProvider();
+				iProvider.Connection = new PlugInConnection(config);
+				provider = new Provider(iProvider);
+
+				Assert.Empty(provider.GetServerFile("/src/e.txt", null).Versions);
+				Assert.Single(provider.GetServerFile("/src/f.txt", null).Versions);
+			}
+			finally
+			{
+				Forget(before, provider);
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
 		public void SavedPlugInProviderReloadsThoughItsNameIsTheConfigurationsTitle()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

@@ -185,9 +185,10 @@ namespace DalteNex.VersionControl.PlugIn
             Log.Write (LogLevel.DEBUG,"\twe have that file");
             // Changes are numbered 1, 2, 3 in document order; this number orders the versions, so
             // the XML must list them oldest first.
+            bool isEmptyFile = reader.IsEmptyElement;
             int number = 0;
             ProviderFileVersionCollection versions = new ProviderFileVersionCollection();
-            while (reader.Read())
+            while (!isEmptyFile && reader.Read())
             {
               // Stops at the end of this file so the outer loop resumes at the next one.
               if ((reader.NodeType == XmlNodeType.EndElement) && (reader.Name == "file"))
