@@ -21,7 +21,8 @@ namespace DalteNex.VersionControl
 
 		public static bool Equals(IProviderFileVersionNumber v1, IProviderFileVersionNumber v2)
 		{
-			return	v1.FullName == v2.FullName &&
+			return	v2 != null &&
+					v1.FullName == v2.FullName &&
 					v1.VCName == v2.VCName &&
 					v1.IsLocal == v2.IsLocal;
 		}

@@ -24,7 +24,8 @@ namespace DalteNex.VersionControl.PlugIn
 		public override bool Equals( object v )
 		{
 			// If the number isn't identical, can't possibly be same
-			if ( ( ( PlugInVersionNumber ) v ).Ordinal != this.Ordinal )
+			PlugInVersionNumber other = v as PlugInVersionNumber;
+			if ( other == null || other.Ordinal != this.Ordinal )
 				return false;
 			// Another version number with same number could be equal according to our
 			// rules, so fall back to general routine that will make the comparison.
