@@ -1093,6 +1093,7 @@ namespace DalteNex.VersionControl
             // Inefficient but okay for now.
             foreach (Provider provider in KnownProviders)
             {
+                if (provider._iProviderLocal == null) continue;
                 LoadModifiedFilesWorker(provider, files, null, null, null, null, checkContents, loadVersions, progress);
             }
             return files;
