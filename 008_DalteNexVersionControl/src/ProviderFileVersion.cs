@@ -394,10 +394,9 @@ namespace DalteNex.VersionControl {
           retval = _cachedData = Streams.ReadAll(LoadContentAsTemporaryFile());
         }
         catch {
-          // On failure the cache is filled with a marker text before the exception is rethrown.
-          // Later calls then return this marker instead of retrying the provider, until
-          // ClearDataCache or ClearCaches empties it.
-          SetContent(Encoding.ASCII.GetBytes("ERROR LOADING THE DATA FOR THIS CHANGE"));
+          // On failure the cache is left empty before the exception is rethrown, so later calls
+          // try the provider again.
+          SetContent((byte[]) null);
           throw;
         }
       }
@@ -645,10 +644,11 @@ namespace DalteNex.VersionControl {
     /// provider file version.  This forces recalculation on request.
     /// </summary>
     public void ClearCaches() {
-      // _bytes and _lines are not reset, so sizes and line counts computed earlier survive a cache
-      // clear.
+      // _bytes and _lines are reset as well, so sizes and line counts are computed again.
       _cachedData = null;
       _cachedLines = null;
+      _bytes = -1;
+      _lines = -1;
       _diffs = null;
       _lineTypes = null;
     }

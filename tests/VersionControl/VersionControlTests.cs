@@ -174,5 +174,31 @@ namespace DalteNex.Tests.VersionControl
 				Directory.Delete(dir, true);
 			}
 		}
+
+		[Fact]
+		public void AVersionThatFailedToLoadIsLoadedAgainOnTheNextRead()
+		{
+			string dir = NewFolder();
+			try
+			{
+				Directory.CreateDirectory(Path.Combine(dir, "base"));
+				Directory.CreateDirectory(Path.Combine(dir, "work"));
+				File.WriteAllLines(Path.Combine(dir, "work", "a.txt"), NewLines);
+				CommandLineProvider iProvider = new CommandLineProvider();
+				iProvider.Connection = new CommandLineConnection("cp ../base/%LOCALFILE% %OUTPUTPATH%", "true");
+				Provider provider = new Provider(iProvider);
+
+				ProviderFile file = provider.GetServerFile(iProvider.MapLocalPathToServerPath(Path.Combine(dir, "work", "a.txt"))[0], null);
+				ProviderFileVersion head = file.Versions[1];
+				// The command fails while base/a.txt is missing, then succeeds once it is there.
+				Assert.ThrowsAny<Exception>(() => head.LoadContent());
+				File.WriteAllLines(Path.Combine(dir, "base", "a.txt"), OldLines);
+				Assert.Equal(OldLines.Length, head.Lines);
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
 	}
 }
