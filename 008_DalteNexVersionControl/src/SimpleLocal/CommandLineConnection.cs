@@ -61,7 +61,7 @@ namespace DalteNex.VersionControl.SimpleLocal {
 
       // All of the paths, relative to the common parent
       StringBuilder sb = new StringBuilder();
-      foreach (string line in localPaths) {
+      foreach (string line in relativePaths) {
         // Each path gets a leading space and quotes, e.g. ` "a.cs" "sub\b.cs"`.
         sb.AppendFormat(" \"{0}\"", FileSystem.GetRelativePath(commonParent, line));
       }
