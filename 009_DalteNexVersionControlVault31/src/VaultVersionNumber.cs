@@ -45,8 +45,8 @@ namespace DalteNex.VersionControl.Vault31 {
 		}
 
 		/// <summary>
-		/// Sentinel for the working copy, recognised by reference identity in IsLocal rather than
-		/// by its numbers.
+		/// Sentinel for the working copy; IsLocal matches its numbers, so a deserialized copy of
+		/// it is recognised too.
 		/// </summary>
 		public static VaultVersionNumber Local => _local;
 
@@ -63,9 +63,9 @@ namespace DalteNex.VersionControl.Vault31 {
 		public string FullName => ToString();
 
 		/// <summary>
-		/// A deserialized copy carrying 999999999 is not this instance, so it reports false.
+		/// A deserialized copy carrying 999999999 also counts as local.
 		/// </summary>
-		public bool IsLocal => (object)this == (object)_local;
+		public bool IsLocal => (object)this == (object)_local || (_objVerId == _local._objVerId && _displayVersion == _local._displayVersion);
 
 		public ProviderFileVersionType VersionType => ProviderFileVersionType.Edit;
 

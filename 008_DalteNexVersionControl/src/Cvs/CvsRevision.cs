@@ -36,6 +36,24 @@ namespace DalteNex.VersionControl.Cvs {
         
         public void GetObjectData(SerializationInfo s, StreamingContext context) {
             s.AddValue("rev", this._revision);
+            // The shared Local instance is read back as itself, so IsLocal stays true.
+            if (((object)this == (object)CvsRevision._local)) {
+                s.SetType(typeof(LocalReference));
+            }
+        }
+        
+        [Serializable()]
+        private sealed class LocalReference : IObjectReference, ISerializable {
+            private LocalReference(SerializationInfo s, StreamingContext context) {
+            }
+            
+            public void GetObjectData(SerializationInfo s, StreamingContext context) {
+                s.AddValue("rev", CvsRevision._local._revision);
+            }
+            
+            public object GetRealObject(StreamingContext context) {
+                return CvsRevision._local;
+            }
         }
         
         #endregion

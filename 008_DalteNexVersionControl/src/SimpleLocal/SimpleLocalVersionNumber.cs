@@ -10,8 +10,8 @@ namespace DalteNex.VersionControl.SimpleLocal
 	public class SimpleLocalVersionNumber : IProviderFileVersionNumberOrderable, ISerializable
 	{
 		/// <summary>
-		/// A single shared instance stands for the working copy; IsLocal checks reference identity,
-		/// so only this object counts as local.
+		/// A single shared instance stands for the working copy; IsLocal matches its index and name,
+		/// so a deserialized copy of it also counts as local.
 		/// </summary>
 		private static SimpleLocalVersionNumber _local = new SimpleLocalVersionNumber( 999999999, "local" );
 
@@ -82,7 +82,7 @@ namespace DalteNex.VersionControl.SimpleLocal
 
 		public bool IsLocal
 		{
-			get { return this == _local; }
+			get { return ReferenceEquals(this, _local) || (_idx == _local._idx && _name == _local._name); }
 		}
 
 		public ProviderFileVersionType VersionType

@@ -108,8 +108,8 @@ namespace DalteNex.VersionControl.Subversion
         public bool IsLocal
         {
             get {
-                // Reference comparison, so only the shared sentinel instance counts as local.
-                return (this == _local);
+                // The shared sentinel, or a deserialized copy of it (same revision and path), is local.
+                return (this == _local) || (_version == _local._version && _path == _local._path);
             }
         }
 
