@@ -207,8 +207,8 @@ namespace DalteNex.VersionControl.SourceSafe
 				return item;
 			}
 			catch (Exception ex) {
-				// On an RCW failure the database is reopened and the lookup retried once per
-				// level; if it fails again the retry recurses with no limit on depth.
+				// On an RCW failure the database is reopened and the lookup retried once;
+				// if it fails again the secondary exception is rethrown.
 				if (ex.Message.IndexOf (" RCW ") > 0) {
 					// Repeated failures from VSS - we've seen this several times
 					// when running regressions...
@@ -217,7 +217,7 @@ namespace DalteNex.VersionControl.SourceSafe
 					Log.Write (LogLevel.Warning, "Had RCW exception: {0}", ex);
 					try { 
 						OpenDatabase();
-						return GetItem (projectPath);
+						return new VssItem (this, _db.get_VSSItem (projectPath, false));
 					}
 					catch (Exception ex2) {
 						// That didn't work...
