@@ -34,9 +34,8 @@ namespace DalteNex.VersionControl.SourceSafe {
             _earliestDate = earliestTime;
             _latestDate = latestTime;
             _beCheckedOutLocally = beCheckedOutLocally;
-            // Date filtering is off here, so the date bounds given have no effect on the items
-            // returned.
-            _checkingDates = false;
+            // Files are returned only when they have versions between the date bounds given.
+            _checkingDates = true;
         }
         #endregion
 
