@@ -35,7 +35,7 @@ namespace DalteNex.VersionControl.Subversion
 
         public override int GetHashCode ()
         {
-            return VersionNumber.GetHashCode (this);
+            return _version.GetHashCode () ^ ((_path != null) ? _path.GetHashCode () : 0);
         }
 
         public SvnVersionNumber (int version, string path)
