@@ -320,6 +320,7 @@ namespace DalteNex.VersionControl.Vault31
 					}
 					catch (Exception ex)
 					{
+						_clientInstance = null;
 						// A login error whose message contains "FailNotValidLogin" after its first
 						// character is reported as a bad login; any other error is reported as a
 						// communication failure.
@@ -332,7 +333,10 @@ namespace DalteNex.VersionControl.Vault31
 					// Login may return without an exception yet leave the client disconnected, so
 					// the state is checked as well.
 					if (_clientInstance.ConnectionStateType != ConnectionStateType.csConnected)
+					{
+						_clientInstance = null;
 						throw new VaultLoginFailedException(this, "Invalid username/password combination");
+					}
 
 					Log.Write(LogLevel.Trace, "VaultConnection: connection established");
 				}

@@ -117,5 +117,31 @@ namespace DalteNex.Tests.VersionControl
 				Remove(dir, store);
 			}
 		}
+
+		// A first use while the server is down fails; once the server is up the same connection logs in.
+		[Fact]
+		public void ConnectionLogsInOnceTheServerIsUpAfterAFailedFirstUse()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			string store = Path.Combine(dir, "Demo");
+			CheckIn(store, "f.txt", 1, 1, "ann", "2024-01-02T10:00:00Z", "first", "a");
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			VaultConnection conn = new VaultConnection("ann", "secret", "localhost:" + port, "Demo", false);
+			Assert.ThrowsAny<Exception>(() => conn.ValidateConnection(null));
+			global::VaultServer.VaultServer server = new global::VaultServer.VaultServer(port, store, "ann", "secret");
+			server.Start();
+			try
+			{
+				conn.ValidateConnection(null);
+			}
+			finally
+			{
+				server.Stop();
+				Remove(dir, store);
+			}
+		}
 	}
 }
