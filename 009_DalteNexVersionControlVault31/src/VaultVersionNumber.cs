@@ -8,9 +8,9 @@ namespace DalteNex.VersionControl.Vault31 {
 		#region IProviderFileVersionNumberOrderable
 
 		public override bool Equals(object v) {
-			// Throws InvalidCastException when v is not a VaultVersionNumber, and
-			// NullReferenceException when v is null.
-			VaultVersionNumber vn = (VaultVersionNumber)v;
+			// Returns false when v is null or not a VaultVersionNumber.
+			VaultVersionNumber vn = v as VaultVersionNumber;
+			if (vn == null) return false;
 			// Object version ids are compared first, so two numbers showing the same display
 			// version but with different ids are never equal.
 			if (vn.ObjVerID != ObjVerID) return false;

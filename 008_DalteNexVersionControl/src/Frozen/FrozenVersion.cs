@@ -34,10 +34,10 @@ namespace DalteNex.VersionControl.Frozen
 		public override bool Equals(object v)
 		{
 			// check for same underlying version first
-			FrozenVersion fv = (FrozenVersion) v;
-			// Ordinal is compared first as a cheap filter, and a non-FrozenVersion argument throws
-			// at the cast above instead of returning false.
-			if (fv.Ordinal != Ordinal)
+			FrozenVersion fv = v as FrozenVersion;
+			// Ordinal is compared first as a cheap filter; null or a non-FrozenVersion argument is
+			// not equal.
+			if (fv == null || fv.Ordinal != Ordinal)
 				return false;
 			// make sure we are the same version type here (should be impossible to be different types though)
 			return VersionNumber.Equals(this, (IProviderFileVersionNumber) v);

@@ -20,14 +20,13 @@ namespace DalteNex.VersionControl.PVCS
 		}
 
 		/// <summary>
-		/// Throws InvalidCastException for a non-PVCS argument, and NullReferenceException for
-		/// null.
+		/// False for null or a non-PVCS argument.
 		/// </summary>
 		public override bool Equals(object v)
 		{
-			 PvcsVersionNumber r = (PvcsVersionNumber)v;
+			 PvcsVersionNumber r = v as PvcsVersionNumber;
 
-			if (r.Ordinal != this.Ordinal)
+			if (r == null || r.Ordinal != this.Ordinal)
 				return false;
 
 			return VersionNumber.Equals(this, r);

@@ -17,9 +17,9 @@ namespace DalteNex.VersionControl.SimpleLocal
 
 		public override bool Equals(object v)
 		{
-			// The argument is cast without a type check, so comparing with a different type throws
-			// instead of returning false.
-			if (((SimpleLocalVersionNumber)v).Ordinal != Ordinal)
+			// Returns false when v is null or not a SimpleLocalVersionNumber.
+			SimpleLocalVersionNumber other = v as SimpleLocalVersionNumber;
+			if (other == null || other.Ordinal != Ordinal)
 				return false;
 			else
 				return VersionNumber.Equals(this, (IProviderFileVersionNumber) v);

@@ -18,9 +18,9 @@ namespace DalteNex.VersionControl.Subversion
 
         public override bool Equals (object v)
         {
-            // The direct cast throws on an argument of another type.
-            SvnVersionNumber v2 = (SvnVersionNumber) v;
-            if (v2.Ordinal != Ordinal)
+            // Returns false when v is null or not an SvnVersionNumber.
+            SvnVersionNumber v2 = v as SvnVersionNumber;
+            if (v2 == null || v2.Ordinal != Ordinal)
                 return false;
 
             return v2.LegacyUrl == LegacyUrl;
