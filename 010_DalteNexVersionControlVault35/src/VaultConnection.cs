@@ -347,6 +347,7 @@ namespace DalteNex.VersionControl.Vault31
 					}
 					catch (Exception e)
 					{
+						_clientInstance = null;
 						if (e.Message.IndexOf("FailNotValidLogin") >= 0)
 						{
 							throw new VaultLoginFailedException(this,
@@ -358,11 +359,11 @@ namespace DalteNex.VersionControl.Vault31
 						}
 					}
 					// Login can return without throwing and still leave the instance unconnected,
-					// so the state is checked as well. Note that _clientInstance is already
-					// assigned at this point, so a later access skips the whole setup and returns
-					// this unconnected instance.
+					// so the state is checked as well. On failure _clientInstance is cleared so that
+					// a later access runs the whole setup again.
 					if (_clientInstance.ConnectionStateType != ConnectionStateType.Connected)
 					{
+						_clientInstance = null;
 						throw new VaultLoginFailedException(this,
 															"Invalid username/password combination");
 					}
