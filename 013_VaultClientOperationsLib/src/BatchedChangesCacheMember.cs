@@ -74,7 +74,15 @@ namespace VaultClientOperationsLib
                     TakeSystemMutex();
                     // Reloading after taking the mutex means changes are applied to the latest
                     // on-disk state, not a stale copy.
-                    updateFunc();
+                    try
+                    {
+                        updateFunc();
+                    }
+                    catch
+                    {
+                        ReleaseSystemMutex();
+                        throw;
+                    }
                 }
                 // Each BeginChanges must be matched by exactly one EndChanges, or the mutex stays
                 // held and nothing is saved.
@@ -101,10 +109,15 @@ namespace VaultClientOperationsLib
                 {
                     // The save happens before the mutex is released, so no other process can read
                     // or write the file between this change and its write to disk.
-                    SaveObjectToDisk(cacheMember);
-                    // If SaveObjectToDisk throws, this line is skipped and the system mutex is
-                    // never released, even though the counter is already back at zero.
-                    ReleaseSystemMutex();
+                    try
+                    {
+                        SaveObjectToDisk(cacheMember);
+                    }
+                    finally
+                    {
+                        // The system mutex is released even if SaveObjectToDisk throws.
+                        ReleaseSystemMutex();
+                    }
                 }
             }
         }
