@@ -274,7 +274,7 @@ namespace VaultClientOperationsLib {
 		public long GetIDForWorkingFolder(string diskPath) {
 			lock (MemberLock) {
 				foreach (DictionaryEntry entry in _assignments) {
-					if (((string)entry.Value).ToLower() == diskPath.ToLower()) {
+					if (entry.Value != null && ((string)entry.Value).ToLower() == diskPath.ToLower()) {
 						return (long)entry.Key;
 					}
 				}
