@@ -26,8 +26,8 @@ namespace VaultClientOperationsLib
 			// or a new version, it will loop
 			int nTryCount = 2;
 			// At most two passes. A second pass happens only when EndTx or an item reports status
-			// 2001 or 1505 and a baseline can be repaired first. Every other failure sets
-			// nTryCount to 0 and ends the loop.
+			// 2001 or 1505; the baseline is repaired first if the file is in the tree cache. Every
+			// other failure sets nTryCount to 0 and ends the loop.
 			while(nTryCount > 0)
 			{
 				// With no items there is nothing to commit, and no transaction is opened.
@@ -519,10 +519,11 @@ namespace VaultClientOperationsLib
 							VaultClientFile missingBaselineFile = this.TreeCache.Repository.Root.FindFileRecursive(item.Request.ItemPath);
 							if(missingBaselineFile == null)
 							{
+								--nTryCount;
 								break;		// out of this check-for-failures loops (but not yet out of try count loop)
 							}
 							// Decrementing nTryCount after the repair leaves one more pass when it
-							// was 2. When it was 1 it drops to 0, and the commit fails below.
+							// was 2. When it was 1 or 0 it drops to 0 or -1, and the commit fails below.
 							RepairBaseline(missingBaselineFile);
 							--nTryCount;
 							break;			// out of this check-for-failures loops (but not yet out of try count loop)
@@ -543,10 +544,10 @@ namespace VaultClientOperationsLib
 				if(bCommitFailed)
 				{
 					Refresh();
-					if(nTryCount != 0)
+					if(nTryCount > 0)
 					{
 						EmitMessage(new ProgressMessageRetryingTransaction());
-						bCommitFailed = false;		// will try again because of (nTryCount != 0)
+						bCommitFailed = false;		// will try again because of (nTryCount > 0)
 					}
 					else
 					{
