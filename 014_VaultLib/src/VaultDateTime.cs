@@ -26,7 +26,7 @@ namespace VaultLib
 					
 		public void GetObjectData(System.Runtime.Serialization.SerializationInfo si, System.Runtime.Serialization.StreamingContext sc)
 		{
-			si.AddValue("ticks", _dt.Ticks);
+			si.AddValue("ticks", Ticks);
 		}
 
 		public static int LocalKind = 1;
@@ -225,11 +225,15 @@ namespace VaultLib
 
 		public static bool operator==(VaultDateTime v1, VaultDateTime v2)
 		{
+			if (object.ReferenceEquals(v1, null) || object.ReferenceEquals(v2, null))
+				return object.ReferenceEquals(v1, v2);
 			return v1.CompareTo(v2) == 0;
 		}
 
 		public static bool operator!=(VaultDateTime v1, VaultDateTime v2)
 		{
+			if (object.ReferenceEquals(v1, null) || object.ReferenceEquals(v2, null))
+				return !object.ReferenceEquals(v1, v2);
 			return v1.CompareTo(v2) != 0;
 		}
 
