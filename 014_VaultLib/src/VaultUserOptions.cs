@@ -100,12 +100,12 @@ namespace VaultLib
             {
                 String[] newOptions = new String[nameList.Length-1];
                 Array.Copy(nameList, 0, newOptions, 0, index);
-                Array.Copy(nameList, index, newOptions, index, nameList.Length-index-1);
+                Array.Copy(nameList, index+1, newOptions, index, nameList.Length-index-1);
                 nameList = newOptions;
 
                 newOptions = new String[valueList.Length-1];
                 Array.Copy(valueList, 0, newOptions, 0, index);
-                Array.Copy(valueList, index, newOptions, index, valueList.Length-index-1);
+                Array.Copy(valueList, index+1, newOptions, index, valueList.Length-index-1);
                 valueList = newOptions;
             }
         }
