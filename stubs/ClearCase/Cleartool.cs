@@ -1,5 +1,5 @@
 // Stand-in for the ClearCase command-line client, cleartool, for the ClearCase provider
-// (008 ClearCase/ClearCaseAPI.cs, ClearCaseCALCmd.cs, ClearCaseConnection.cs). Only what the
+// (DalteNex.VersionControl ClearCase/ClearCaseAPI.cs, ClearCaseCALCmd.cs, ClearCaseConnection.cs). Only what the
 // provider's scan runs and its parsers read:
 //   -ver                               prints a version line
 //   pwv -root | -short                 the root folder and the tag of the view holding the working folder

@@ -1,5 +1,5 @@
 // Stand-in for the PVCS command-line client, pcli, for the PVCS provider
-// (008 PVCS/PvcsConnection.cs, PvcsFile.cs). Only what the provider runs:
+// (DalteNex.VersionControl PVCS/PvcsConnection.cs, PvcsFile.cs). Only what the provider runs:
 //   pcli Run -y -s<script>     runs the script's lines, one command each:
 //   Set -vNAME "value"         sets a variable (PCLI_ID "user:password", PCLI_PR project database,
 //                              PCLI_SP workspace, PCLI_PP current project path)

@@ -1,5 +1,5 @@
 // Stand-in for perforce.exe, the maker's Perforce client bridge that the Perforce provider
-// (008 Perforce/PerforceClientStream.cs) starts from the installation folder as "perforce.exe from-stdin".
+// (DalteNex.VersionControl Perforce/PerforceClientStream.cs) starts from the installation folder as "perforce.exe from-stdin".
 // It serves, from a local store, the commands the provider sends and in the output its parsers read:
 // info, client -o, clients, users, opened, fstat [-s], dirs, changelist [-C n] [-t] [-m n], diffs, print -o.
 //

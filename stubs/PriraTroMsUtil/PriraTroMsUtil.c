@@ -1,6 +1,6 @@
 /*
  * Stand-in for the maker's native Windows DLL PriraTroMsUtil.dll, for Linux/Mono.
- * Only GetDataSourceList (003 OdbcProvider.cs) is given: it lists this machine's ODBC data
+ * Only GetDataSourceList (DalteNex.Data OdbcProvider.cs) is given: it lists this machine's ODBC data
  * sources and their driver descriptions through unixODBC (SQLDataSources), each buffer holding
  * the entries joined by nine semicolons, paired by position. Returns 1, or 0 with the error
  * text in dataSources. Mono loads it as libPriraTroMsUtil.so for DllImport("PriraTroMsUtil.dll").

@@ -43,7 +43,7 @@ namespace DalteNex.Tests.Vault
 			return ms.ToArray();
 		}
 
-		// Rebuilds the file the way 013 ClientInstance.ProcessFile_NonWorkingFolder does.
+		// Rebuilds the file the way VaultClientOperationsLib ClientInstance.ProcessFile_NonWorkingFolder does.
 		private static byte[] Apply(string deltaFile, string sourceFile, string targetFile)
 		{
 			using (FileStream target = new FileStream(targetFile, FileMode.Create, FileAccess.ReadWrite))

@@ -6,7 +6,7 @@
 // serves one repository, named after the store folder (layout in VaultStore.cs), at
 // http://127.0.0.1:<port>/VaultService (a Vault connection's server setting: localhost:<port>):
 //   VaultService.asmx              SOAP 1.1 document/literal, the web methods below with the
-//                                  namespace and signatures of 012 ClientService/VaultService.cs,
+//                                  namespace and signatures of VaultClientNetLib ClientService/VaultService.cs,
 //                                  VaultLib's types serialised with XmlSerializer
 //   VaultGetFile.aspx?downloadid=  the files of a download, each framed by a VaultStreamHeader and
 //                                  sent as a VCDIFF delta against an empty source
