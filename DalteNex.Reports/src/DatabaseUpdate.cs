@@ -197,9 +197,9 @@ namespace DalteNex.Reports {
 					ITableDataCreator tableLines = db.GetTableUpdater("LOC");
 					updater.Add(tableLines);
 
-					// set up the lines written placeholder table
-					ITableDataCreator tableLinesWritten = db.GetTableUpdater("WLOC");
-					updater.Add(tableLinesWritten);
+					// set up the lines of whitespace placeholder table
+					ITableDataCreator tableLinesWhitespace = db.GetTableUpdater("WLOC");
+					updater.Add(tableLinesWhitespace);
 
 					// set up the lines of source placeholder table
 					ITableDataCreator tableLinesSource = db.GetTableUpdater("SLOC");
@@ -509,7 +509,7 @@ namespace DalteNex.Reports {
 						// don't repeat a step if came-back-to due to an out-of-memory error
 						bool passedOutOfMemoryThreshold = false;
 
-						bool finisheEndedly = false;
+						bool fileDone = false;
 						int attempts = 0;
 						ProviderFile file = null;
 						ProviderFileVersionCollectionReadOnly versionRange = null;
@@ -518,7 +518,7 @@ namespace DalteNex.Reports {
 						try {
 							// Each file gets up to three attempts. passedOutOfMemoryThreshold
 							// stops a retry from bumping workedFiles and progress a second time.
-							while (!finisheEndedly && attempts < 3) {
+							while (!fileDone && attempts < 3) {
 								try {
 
 									if (!passedOutOfMemoryThreshold) {
@@ -559,7 +559,7 @@ namespace DalteNex.Reports {
 
 									file = provider.GetServerFile(printableFilename, null);
 									if (file == null) {
-										finisheEndedly = true;
+										fileDone = true;
 										continue;
 									}
 
@@ -587,19 +587,19 @@ namespace DalteNex.Reports {
 									try {
 										if (!config.IncludeBinaryFiles && !file.IsTextual) {
 											Log.Trace("Skipping this binary file");
-											finisheEndedly = true;
+											fileDone = true;
 											continue;
 										}
 									} catch (Exception e) {
 										Log.Write(LogLevel.Info, "Error accessing file data to determine if binary: {0}\nskipping this file", e);
-										finisheEndedly = true;
+										fileDone = true;
 										continue;
 									}
 									
 									// does it even have any previous content?
 									if (file.Versions == null || file.Versions.Count == 0) {
 										Log.Write(LogLevel.Pedantic, "\tno versions to load: versions={0}", (file.Versions != null ? file.Versions.Count.ToString() : "[null]"));
-										finisheEndedly = true;
+										fileDone = true;
 										continue;
 									}
 
@@ -659,7 +659,7 @@ namespace DalteNex.Reports {
 										}
 									} catch (Exception e) {
 										Log.Write(LogLevel.Error, "Error loading version range: {0}", e);
-										finisheEndedly = true;
+										fileDone = true;
 										continue;
 									}
 
@@ -705,11 +705,11 @@ namespace DalteNex.Reports {
 										Log.Write(LogLevel.Pedantic, "\tcollect statistics: {0}", oldVersionsStart);
 
 										int statOffset = 7; // increment this when more stat collections are added
-										int ternaryIntsPerLinesTable = 1;
+										int firstStatColumn = 1;
 										object[] tupleChange;
 										object[] tupleVersion = new Object[versionColumns];
 										object[] insertTotal = new Object[statOffset];
-										object[] insertWrit = new Object[statOffset];
+										object[] insertWhitespace = new Object[statOffset];
 										object[] insertComment = new Object[statOffset];
 										object[] insertSource = new Object[statOffset];
 										object[] insertEffectual = new Object[statOffset];
@@ -766,12 +766,12 @@ namespace DalteNex.Reports {
 											// ---------------------
 											// INCLUDE LINE MEASUREMENTS
 											//
-											insertTotal[0] = insertWrit[0] = insertComment[0] = insertSource[0] = insertEffectual[0] = tupleVersion[0];
-											LoadLinesData(ternaryIntsPerLinesTable, thisVersion, prevVersion, insertTotal, insertWrit, insertComment, insertSource, insertEffectual);
+											insertTotal[0] = insertWhitespace[0] = insertComment[0] = insertSource[0] = insertEffectual[0] = tupleVersion[0];
+											LoadLinesData(firstStatColumn, thisVersion, prevVersion, insertTotal, insertWhitespace, insertComment, insertSource, insertEffectual);
 											
 											// insert line statistics into database
 											tableLines.CreateRow(insertTotal, true);
-											tableLinesWritten.CreateRow(insertWrit, true);
+											tableLinesWhitespace.CreateRow(insertWhitespace, true);
 											tableLinesComment.CreateRow(insertComment, true);
 											tableLinesSource.CreateRow(insertSource, true);
 											tableLinesEffectual.CreateRow(insertEffectual, true);
@@ -816,7 +816,7 @@ namespace DalteNex.Reports {
 
 									tableFileset.CreateRow(tupleFileset, true);
 
-									finisheEndedly = true; // get out of the while loop
+									fileDone = true; // get out of the while loop
 								} catch (Exception e) {
 									// avoid possible eventual deadlock when there is no disk space left
 									try {

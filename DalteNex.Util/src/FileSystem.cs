@@ -841,12 +841,12 @@ namespace DalteNex.Util {
 		// (searching the entire collection if 'startingIndex' is < 0)
 		public static int FindFileMatch(IList paths, string target, int startingIndex) {
 			string st = target.ToLower();
-			string[] pias = st.Split('\\');
+			string[] parts = st.Split('\\');
 			if (startingIndex < 0) startingIndex = 0;
 			// Tries the full target first, then ever shorter suffixes (b\a.c, then a.c). The first
 			// entry ending in a suffix on a component boundary wins. Matching ignores case.
-			for (int i = 0; i < pias.Length; ++i ) {
-				string search = String.Join( @"\" , pias , i , pias.Length - i );
+			for (int i = 0; i < parts.Length; ++i ) {
+				string search = String.Join( @"\" , parts , i , parts.Length - i );
 				for (int j = startingIndex; j < paths.Count; ++j ) {
 					string path = (string)paths[j];
 					if (
@@ -1174,14 +1174,14 @@ namespace DalteNex.Util {
 			}
 
 			// shared parents replace their children
-			Set policyAdmitted = new Set(sharedParents);
+			Set condensed = new Set(sharedParents);
 			// A parent shared by at least two top paths replaces those children in the output. The
 			// result is sorted.
-			foreach (string subway in topPaths) {
-				if (!sharedParents.Contains(GetParentPath(subway))) policyAdmitted.Add(subway);
+			foreach (string topPath in topPaths) {
+				if (!sharedParents.Contains(GetParentPath(topPath))) condensed.Add(topPath);
 			}
 
-			string[] output = (string[])policyAdmitted.ToArray( typeof(string) );
+			string[] output = (string[])condensed.ToArray( typeof(string) );
 			System.Array.Sort( output );
 
 			return output;

@@ -294,11 +294,11 @@ namespace DalteNex.VersionControl.Vault31
 					// Ensure we have a compatible Vault client library installed
 					string VERSION = "3.5";
 					VaultClientInfo info = new VaultClientInfo();
-					bool knownVarsion = info.IsInstalled(VERSION);
+					bool knownVersion = info.IsInstalled(VERSION);
 					// The warning appears when any client version other than "3.5" is installed:
 					// either "3.5" plus at least one more, or no "3.5" and at least one other.
 					// Answering No aborts with an exception, and the connection is never created.
-					if ((knownVarsion && info.InstalledVersions.Count > 1) || (!knownVarsion && info.InstalledVersions.Count > 0))
+					if ((knownVersion && info.InstalledVersions.Count > 1) || (!knownVersion && info.InstalledVersions.Count > 0))
 					{
 						string message = string.Format("{0} was installed with Vault client v{1} support.  This is incompatible with versions of the {2} installed on your system.  Continuing may lead to errors or corruption of your local cached Vault content.  Continue anyway?", Product.Current.Name, VERSION, info.ProductName);
 						string caption = "Vault Client Conflict";
