@@ -185,8 +185,8 @@ namespace VaultClientOperationsLib
 										// downloaded. Any other status becomes a deferred error,
 										// and the info is marked handled so later passes do not
 										// request it again.
-										case 0:
-										case 1590:
+										case VaultStatusCode.Success:
+										case VaultStatusCode.SuccessRequireFileDownload:
 											continue;
 									}
 									deferredErrors.Add( new ProgressMessageGetLatestVersionFileFailed( request.ItemPath, VaultConnection.GetSoapExceptionMessage( request.Response.Status ) ) );

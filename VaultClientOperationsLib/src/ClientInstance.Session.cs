@@ -384,7 +384,7 @@ namespace VaultClientOperationsLib
 			{
 				requests[i] = new VaultVersionByCRCRequest(unknownFiles[i].file.FullPath, unknownFiles[i].file.ID, _crcEngine.GetCRC(unknownFiles[i].diskpath));
 			}
-			if (FindVersionsByCRCs(ref requests) == 0)
+			if (FindVersionsByCRCs(ref requests) == VaultStatusCode.Success)
 			{
 				for (int i = 0; i < unknownFiles.Length; i++)
 				{

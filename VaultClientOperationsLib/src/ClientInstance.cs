@@ -435,7 +435,7 @@ namespace VaultClientOperationsLib
 							// Status 2001 or 1505 is treated as retryable only on the first pass
 							// (nTryCount is 2). On the second pass it is reported as a warning
 							// like any other error.
-							if((nTryCount > 1) && ((nRet == 2001) || (nRet == 1505)))
+							if((nTryCount > 1) && ((nRet == VaultStatusCode.FailDeltaApply) || (nRet == VaultStatusCode.FailFileInvalidCheckSum)))
 							{
 								bRetryCommit = true;  // flag we want to re-try
 							}
@@ -513,7 +513,7 @@ namespace VaultClientOperationsLib
 				{
 					if(item.Request.Response.Status != 0)
 					{
-						if((item.Request.Response.Status == 2001) || (item.Request.Response.Status == 1505))
+						if((item.Request.Response.Status == VaultStatusCode.FailDeltaApply) || (item.Request.Response.Status == VaultStatusCode.FailFileInvalidCheckSum))
 						{
 							// just missing baselines, go back for another loop after creating the baslines
 							VaultClientFile missingBaselineFile = this.TreeCache.Repository.Root.FindFileRecursive(item.Request.ItemPath);

@@ -11,7 +11,7 @@ namespace VaultLib
 		public VaultRequestUnpin()
 		{
 			// This is the message type code for an unpin request, set for VaultRequestItem.
-			_mtType = 14;
+			_mtType = VaultRequestType.Unpin;
 		}
 	}
 

@@ -16,7 +16,7 @@ namespace VaultLib
 		{
 			// VaultRequestCheckIn derives from this class. Its own constructor runs afterwards and
 			// replaces this code.
-			_mtType = 3;
+			_mtType = VaultRequestType.AddFile;
 		}
 		//---PROPERTIES------------------------------------------------------------------------------------------------//
 		public long FileLength { get { return _nFileLength; } set { _nFileLength = value; } }

@@ -7,7 +7,7 @@ namespace VaultLib
 	{
 		public VaultRequestAddFolder()
 		{
-			_mtType = 5;
+			_mtType = VaultRequestType.AddFolder;
 		}
 	}
 }

@@ -42,7 +42,7 @@ namespace VaultLib
 		//---CTOR------------------------------------------------------------------------------------------------------//
 		public VaultRequestCopyBranch()
 		{
-			_mtType = 20;
+			_mtType = VaultRequestType.CopyBranch;
 		}
 		//---PROPERTIES------------------------------------------------------------------------------------------------//
 		public String DestBranchPath
@@ -74,7 +74,7 @@ namespace VaultLib
 		//---CTOR------------------------------------------------------------------------------------------------------//
 		public VaultRequestSnapshot()
 		{
-			_mtType = 11;
+			_mtType = VaultRequestType.Snapshot;
 		}
 	}
 }

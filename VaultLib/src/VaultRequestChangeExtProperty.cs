@@ -10,7 +10,7 @@ namespace VaultLib
     {
         public VaultRequestChangeExtProperty()
         {
-            _mtType = 24;	// RITYPE_CHANGE_EXTENDED_PROPERTY
+            _mtType = VaultRequestType.ExtPropertyChanged;	// RITYPE_CHANGE_EXTENDED_PROPERTY
         }
 
         public string[][] NameValuePairs

@@ -7,7 +7,7 @@ namespace VaultLib
 	{
 		public VaultRequestChangeProperty()
 		{
-			_mtType = 22;
+			_mtType = VaultRequestType.PropertyChanged;
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace VaultLib
 		public VaultRequestCheckIn()
 		{
 			// Runs after the add-file constructor, so a check-in carries type 1, not 3.
-			_mtType = 1;
+			_mtType = VaultRequestType.CheckIn;
 		}
 		//---PROPERTIES------------------------------------------------------------------------------------------------//
 		public bool KeepCheckedOut { get { return _bKeepCheckedOut; } set { _bKeepCheckedOut = value; } }

@@ -20,7 +20,7 @@ namespace VaultLib
 		//---CTOR------------------------------------------------------------------------------------------------------//
 		public VaultRequestCheckOut()
 		{
-			_mtType = 2;
+			_mtType = VaultRequestType.CheckOut;
 		}
 		//---PROPERTIES------------------------------------------------------------------------------------------------//
 		public byte CheckOutType { get { return _nCheckOutType; } set { _nCheckOutType = value; } }

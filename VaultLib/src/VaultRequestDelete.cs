@@ -7,7 +7,7 @@ namespace VaultLib
 	{
 		public VaultRequestDelete()
 		{
-			_mtType = 9;
+			_mtType = VaultRequestType.Delete;
 		}
 	}
 }

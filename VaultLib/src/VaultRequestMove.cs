@@ -16,7 +16,7 @@ namespace VaultLib
 
 		public VaultRequestMove()
 		{
-			_mtType = 12;
+			_mtType = VaultRequestType.Move;
 		}
 
 		//---PROPERTIES------------------------------------------------------------------------------------------------//

@@ -7,7 +7,7 @@ namespace VaultLib
 	{
 		public VaultRequestObliterate()
 		{
-			_mtType = 17;
+			_mtType = VaultRequestType.Obliterate;
 		}
 	}
 }

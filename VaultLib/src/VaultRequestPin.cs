@@ -14,7 +14,7 @@ namespace VaultLib
         /// </summary>
         public VaultRequestPin()
         {
-            _mtType = 13;
+            _mtType = VaultRequestType.Pin;
         }
 
         public long PinToObjVerID

@@ -16,7 +16,7 @@ namespace VaultLib
 
 		public VaultRequestRename()
 		{
-			_mtType = 15;
+			_mtType = VaultRequestType.Rename;
 		}
 
 		//---PROPERTIES------------------------------------------------------------------------------------------------//

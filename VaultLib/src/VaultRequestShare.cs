@@ -10,7 +10,7 @@ namespace VaultLib
 
 		public VaultRequestShare()
 		{
-			_mtType = 6;
+			_mtType = VaultRequestType.Share;
 		}
 		//---PROPERTIES------------------------------------------------------------------------------------------------//
 		public String DestFolderPath

@@ -7,7 +7,7 @@ namespace VaultLib
 	{
 		public VaultRequestShareBranch()
 		{
-			_mtType = 21;
+			_mtType = VaultRequestType.ShareBranch;
 		}
 	}
 }

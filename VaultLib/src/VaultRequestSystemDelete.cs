@@ -7,7 +7,7 @@ namespace VaultLib
 	{
 		public VaultRequestSystemDelete()
 		{
-			_mtType = 26;
+			_mtType = VaultRequestType.SystemDelete;
 		}
 	}
 }

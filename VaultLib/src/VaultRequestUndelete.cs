@@ -7,7 +7,7 @@ namespace VaultLib
 	{
 		public VaultRequestUndelete()
 		{
-			_mtType = 16;
+			_mtType = VaultRequestType.Undelete;
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace VaultLib
 
 		public VaultRequestUndoCheckOut()
 		{
-			_mtType = 8;
+			_mtType = VaultRequestType.UndoCheckOut;
 		}
 		//---PROPERTIES------------------------------------------------------------------------------------------------//
 		public long ID { get { return _nObjID; } set { _nObjID = value; } }
