@@ -724,7 +724,7 @@ public class Option
 				tooltip.AutoPopDelay = 10000;
 				tooltip.ReshowDelay = 0;
 			}
-			else if (form != (Form)tie.ParentForm)
+			else if (form != tie.ParentForm)
 				throw new Exception("adding controls from two different forms to the same WidgetSet");
 			tieList.Add(tie);
 			// Controls show the current option values as soon as they are attached.

@@ -33,7 +33,7 @@ namespace DalteNex.Util
 			// binary serialization.
 			try
 			{
-				n = (int)info.GetInt32("n");
+				n = info.GetInt32("n");
 			}
 			catch
 			{

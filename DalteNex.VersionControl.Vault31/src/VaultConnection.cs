@@ -259,7 +259,7 @@ namespace DalteNex.VersionControl.Vault31
 		{
 			get
 			{
-				return ((VaultClientTreeObject)Repository.Root).FullPath;
+				return Repository.Root.FullPath;
 			}
 		}
 

@@ -1149,12 +1149,12 @@ namespace DalteNex.VersionControl
                 }
                 foreach (Provider provider in providers)
                 {
-                    StringCollection serverDirsNonRecursive = (StringCollection)dirPaths[(object)provider];
+                    StringCollection serverDirsNonRecursive = (StringCollection)dirPaths[provider];
                     // A provider found by only one of the two mappings gets an empty collection
                     // for the other.
                     if (serverDirsNonRecursive == null) serverDirsNonRecursive = new StringCollection();
 
-                    StringCollection serverDirsRecursive = (StringCollection)filePaths[(object)provider];
+                    StringCollection serverDirsRecursive = (StringCollection)filePaths[provider];
                     if (serverDirsRecursive == null) serverDirsRecursive = new StringCollection();
 
                     LoadModifiedFilesWorker(provider, files, localDirectories, 
@@ -1238,7 +1238,7 @@ namespace DalteNex.VersionControl
                 IDictionary filePaths = GetServerPathsFromLocalPaths(FileSystem.GetParentDirectories(localFiles), true);
                 foreach (Provider provider in filePaths.Keys)
                 {
-                    StringCollection serverDirsRecursive = (StringCollection)filePaths[(object)provider];
+                    StringCollection serverDirsRecursive = (StringCollection)filePaths[provider];
 
                     // Requested directories are reduced to their top parents, so each subtree is
                     // enumerated once.

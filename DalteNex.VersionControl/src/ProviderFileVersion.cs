@@ -77,8 +77,7 @@ namespace DalteNex.VersionControl {
     /// </summary>
     public ProviderFileVersionType VersionType {
       get {
-        ProviderFileVersionType retval = VersionNumber.VersionType;
-        return retval;
+        return VersionNumber.VersionType;
       }
     }
     

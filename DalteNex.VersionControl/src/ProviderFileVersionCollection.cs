@@ -94,7 +94,7 @@ namespace DalteNex.VersionControl
         int i = InnerList.BinarySearch(x);
         if (i >= 0)
         {
-          (this[i] as ProviderFileVersion).UpdateFrom(x);
+          this[i].UpdateFrom(x);
         }
         else
         {

@@ -204,7 +204,7 @@ namespace DalteNex.VersionControl
 			int[] originalLines = GetOriginalLinesWithOffset(newerL);
 			newerL.Reset();	// clear off numbering
 
-			LinkedLineCollection olderL = new LinkedLineCollection((LinkedLineCollectionReadOnly) newerL);
+			LinkedLineCollection olderL = new LinkedLineCollection(newerL);
 			new LineDiffCollection(older.GetLineCollection(), newer.GetLineCollection(), options).ApplyOldToNew(olderL);
 			options.TypeA = olderType;
 			options.TypeB = newerType;
@@ -217,7 +217,7 @@ namespace DalteNex.VersionControl
 			int[] originalLines = GetOriginalLinesWithOffset(newerL);
 			newerL.Reset();	// clear off numbering
 
-			LinkedLineCollection olderL = new LinkedLineCollection((LinkedLineCollectionReadOnly) newerL);
+			LinkedLineCollection olderL = new LinkedLineCollection(newerL);
 			new LineDiffCollection(older, newer, options).ApplyOldToNew(olderL);
 			options.TypeA = olderType;
 			options.TypeB = newerType;

@@ -51,7 +51,7 @@ namespace ServerApplication {
 
 			if (operation == "config") {
 				try {
-					DalteNex.Reports.Main.Configure((Form)null);
+					DalteNex.Reports.Main.Configure(null);
 				} catch (Exception e) {
 					PromptMessage.ShowError("Configuring "+Product.Current.Name, e);
 				}

@@ -16,7 +16,7 @@ namespace VaultClientOperationsLib {
 		/// Empty tree used until a file loads successfully. If nothing can be read it stays in
 		/// place.
 		/// </summary>
-		private VaultClientRepository _repository = new VaultClientRepository(-1, string.Empty, 0L, (VaultClientFolder)null);
+		private VaultClientRepository _repository = new VaultClientRepository(-1, string.Empty, 0L, null);
 
 		public CacheMember_Repository(string folder) : base(folder) {
 			TakeSystemMutex();

@@ -122,7 +122,7 @@ namespace VaultClientOperationsLib
 						sb.Append("   ") ;
 						sb.Append(ci.Connection.Username) ;
 
-						expand = (string)sb.ToString().Clone() ;
+						expand = sb.ToString() ;
 					}
 					break ;
 
@@ -433,7 +433,7 @@ namespace VaultClientOperationsLib
 							lVersion = cachefile.Version + 1 ;
 						}
 
-						expand = (string)lVersion.ToString().Clone() ;
+						expand = lVersion.ToString() ;
 					}
 					break ;
 

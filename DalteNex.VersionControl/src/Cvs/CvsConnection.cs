@@ -154,7 +154,7 @@ namespace DalteNex.VersionControl.Cvs
                 if (Password.Length > 0) {
                     // Double quotes in the password are escaped so the whole password reaches cvs
                     // as one quoted argument.
-                    using (CvsClientProcessStream cpi = new CvsClientProcessStream (this, "login -password \"" + Password.Replace ("\"", "\\\"") + "\"", (ProviderFileCollectionReadOnly) null, false, true, true)) {
+                    using (CvsClientProcessStream cpi = new CvsClientProcessStream (this, "login -password \"" + Password.Replace ("\"", "\\\"") + "\"", null, false, true, true)) {
                         // Stdout and stderr are both read to the end before waiting for exit, and
                         // their text becomes the exception message if cvs fails.
                         string errors = cpi.StdoutReader.ReadToEnd () + cpi.StderrReader.ReadToEnd ();
@@ -164,7 +164,7 @@ namespace DalteNex.VersionControl.Cvs
                     }
                 }
 
-                using (CvsClientProcessStream cpi = new CvsClientProcessStream (this, "version", (ProviderFileCollectionReadOnly) null, false, true, true)) {
+                using (CvsClientProcessStream cpi = new CvsClientProcessStream (this, "version", null, false, true, true)) {
                     string errors = cpi.StdoutReader.ReadToEnd () + cpi.StderrReader.ReadToEnd ();
                     cpi.WaitForProcessExit ();
                     if (cpi.ExitCode != 0)

@@ -29,7 +29,7 @@ namespace DalteNex.VersionControl.Perforce
 			{}
 
 		public PerforceClientStream(PerforceConnection connection, params string[] args)
-			: this(connection, (IList)args, null)
+			: this(connection, args, null)
 			{}
 
 		private void StartProcess()
