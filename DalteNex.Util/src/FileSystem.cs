@@ -1628,7 +1628,7 @@ namespace DalteNex.Util {
 		//   both occur in the same filename. Regex.Escape will treat these as special
 		//   characters (/ doesn't mean anything in a regex; \ can be escaped). The
 		//   result is that, for instance, a file that was checked in with / in the name
-		//   (per Bug #19098) would fail to be matched by Ignore or other lists that
+		//   would fail to be matched by Ignore or other lists that
 		//   use a \. Hence this function.
 		public static string RegexStringEscapeAndFixSeparators( string filename )
 		{

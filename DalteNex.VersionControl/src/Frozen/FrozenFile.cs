@@ -12,7 +12,7 @@ namespace DalteNex.VersionControl.Frozen
 	///
 	/// Files and versions are stored in XML, binary contents are stored base-64 encoded.
 	/// 
-	/// See SVN BUG 550: The tool should only freeze cached files *as needed*, but under the current
+	/// The tool should only freeze cached files *as needed*, but under the current
 	/// GUI there's no user-specified context where you 'need' them, you just need them yourself to verify that they
 	/// got frozen properly and so you can upload the description of them to a web server and make sure you believe that
 	/// the thing points to things that exist.  Anyway, similar problem to the fact that it should unfreeze files as needed.
