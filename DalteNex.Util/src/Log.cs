@@ -42,7 +42,7 @@ namespace DalteNex.Util
 			get { return _logLevel; }
 			// The notice is written at the new level, so it always passes the threshold it just
 			// set.
-			set { _logLevel = value; Write( _logLevel, "log level threshold changed to: {0}", _logLevel ); }
+			set { _logLevel = value; Write( _logLevel, "log level threshold changed to: {0}", _levelNames[(int) _logLevel] ); }
 		}
 
 		/// <summary>
