@@ -31,13 +31,24 @@ namespace DalteNex.Tests.VersionControl
 		// Starts the stand-in server on a free localhost port over the store.
 		static global::VaultServer.VaultServer StartServer(string store, out int port)
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			port = FreePort();
+			return StartServer(store, port);
+		}
+
+		static global::VaultServer.VaultServer StartServer(string store, int port)
+		{
 			global::VaultServer.VaultServer server = new global::VaultServer.VaultServer(port, store, "ann", "secret");
 			server.Start();
 			return server;
+		}
+
+		static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		// Removes the store and the tree cache the client keeps for its repository.
@@ -125,14 +136,10 @@ namespace DalteNex.Tests.VersionControl
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			string store = Path.Combine(dir, "Demo");
 			CheckIn(store, "f.txt", 1, 1, "ann", "2024-01-02T10:00:00Z", "first", "a");
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = FreePort();
 			VaultConnection conn = new VaultConnection("ann", "secret", "localhost:" + port, "Demo", false);
 			Assert.ThrowsAny<Exception>(() => conn.ValidateConnection(null));
-			global::VaultServer.VaultServer server = new global::VaultServer.VaultServer(port, store, "ann", "secret");
-			server.Start();
+			global::VaultServer.VaultServer server = StartServer(store, port);
 			try
 			{
 				conn.ValidateConnection(null);

@@ -145,7 +145,7 @@ namespace DalteNex.VersionControl.PVCS
 
 		/// <summary>
 		/// Arguments and paths are joined with single spaces; a path that contains spaces
-		/// is enclosed in double quotes.
+		/// is quoted as the other pcli arguments are (Transform.EscapeForCommandLine).
 		/// </summary>
 		public string GetCommandLine()
 		{
@@ -160,10 +160,7 @@ namespace DalteNex.VersionControl.PVCS
 
 			foreach(IProviderFile file in Files)
 			{
-				if (file.FullName.IndexOf(' ') >= 0)
-					sb.Append(" \"" + file.FullName + "\"");
-				else
-					sb.Append(" " + file.FullName);
+				sb.Append(" " + DalteNex.Util.Transform.EscapeForCommandLine(file.FullName));
 			}
 
 			return sb.ToString();
