@@ -47,14 +47,31 @@ namespace DalteNex.Util
             return s;
         }
 
+        /// <summary>
+        /// Index of x among the entries that share its hash code, or the complement of where it
+        /// goes, so that different objects with one hash code are all kept.
+        /// </summary>
+        private int Find(object x)
+        {
+            int hash = x.GetHashCode();
+            int index = _exists.FindSorted(hash);
+            if (index < 0)
+                return index;
+            while (index > 0 && _exists[index - 1] == hash)
+                index--;
+            for (; index < _exists.Count && _exists[index] == hash; index++)
+                if (object.Equals(InnerList[index], x))
+                    return index;
+            return ~index;
+        }
         public bool Contains(object x)
         {
-            return _exists.ContainsSorted(x.GetHashCode());
+            return Find(x) >= 0;
         }
         public int Add(object x)
         {
             int hash = x.GetHashCode();
-            int index = _exists.FindSorted(hash);
+            int index = Find(x);
             if (index < 0)
             {
                 _exists.Insert(~index, hash);
@@ -69,8 +86,7 @@ namespace DalteNex.Util
         }
         public void Remove(object x)
         {
-            int hash = x.GetHashCode();
-            int index = _exists.FindSorted(hash);
+            int index = Find(x);
             if (index >= 0)
             {
                 _exists.RemoveAt(index);
@@ -93,7 +109,7 @@ namespace DalteNex.Util
         {
             Set result = new Set();
             for (int i = 0; i < _exists.Count; i++)
-                if (!s._exists.ContainsSorted(_exists[i]))
+                if (!s.Contains(InnerList[i]))
                     result.Add(InnerList[i]);
             return result;
         }

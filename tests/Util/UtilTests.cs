@@ -52,6 +52,15 @@ namespace DalteNex.Tests.Util
 		}
 
 		[Fact]
+		public void ParentDirectoriesKeepTwoFoldersWhoseNamesShareAHashCode()
+		{
+			// "/src/dir8049" and "/src/dir75981" have one string hash code under Mono.
+			string[] dirs = FileSystem.GetParentDirectories(new string[] { "/src/dir8049/a.cs", "/src/dir75981/b.cs", "/src/dir8049/c.cs" });
+			Array.Sort(dirs);
+			Assert.Equal(new string[] { "/src/dir75981", "/src/dir8049" }, dirs);
+		}
+
+		[Fact]
 		public void IniFileReadsSectionsFiltersAndIncludes()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
