@@ -192,6 +192,7 @@ namespace DalteNex.VersionControl.PVCS
 
             cmd.Arguments.Add("-ym");
             cmd.Arguments.Add("-m@" + Transform.EscapeForCommandLine(commentFileName));
+            cmd.Files.AddRange(files);
 
             _connection.ExecuteClientString(new PvcsCommandCollection(cmd));
         }

@@ -158,7 +158,7 @@ namespace DalteNex.VersionControl.PVCS
 				sb.Append(" " + str);
 			}
 
-			foreach(IProviderFile file in Files)
+			foreach(ProviderFile file in Files)
 			{
 				sb.Append(" " + DalteNex.Util.Transform.EscapeForCommandLine(file.FullName));
 			}
