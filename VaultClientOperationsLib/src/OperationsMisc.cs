@@ -168,10 +168,12 @@ namespace VaultClientOperationsLib
 						(EOLin != EOLout))
 					|| ((EOLin == VaultEOLForm.Native) && (ci.WorkingFolderOptions.OverrideNativeEOL > VaultEOLForm.Native)))
 				{
-					// Auto is replaced by the override value, so the parser below sees a concrete
-					// input type.
+					// Auto is replaced by the override value, or else by the native ending, so the
+					// parser below sees a concrete input type.
 					if ((EOLin == VaultEOLForm.Native) && (ci.WorkingFolderOptions.OverrideNativeEOL > VaultEOLForm.Native))
 						EOLin = ci.WorkingFolderOptions.OverrideNativeEOL;
+					else if (EOLin == VaultEOLForm.Native)
+						EOLin = nativeEOL;
 					bChg = true;
 				}
 			}
@@ -389,18 +391,18 @@ namespace VaultClientOperationsLib
 									{
 										// The comment-wrapped form also gives up room for the
 										// "-->" and "<!--" markers, so with tmpLength 20 the value
-										// is padded to 11.
+										// is padded to 11. A field narrower than that is not padded.
 										strRep = string.Format(" {0}{1}{2} ", cmtEnd,
-											strRep.PadRight(tmpLength - 2 - cmtEnd.Length - cmtStart.Length),
+											(strRep != null ? strRep : string.Empty).PadRight(Math.Max(0, tmpLength - 2 - cmtEnd.Length - cmtStart.Length)),
 											cmtStart);
 									}
 									else if (strRep != null)
 									{
-										strRep = string.Format(" {0} ", strRep.PadRight(tmpLength - 2));
+										strRep = string.Format(" {0} ", strRep.PadRight(Math.Max(0, tmpLength - 2)));
 									}
 									else
 									{
-										strRep = string.Format(" {0} ", string.Empty.PadRight(tmpLength - 2));
+										strRep = string.Format(" {0} ", string.Empty.PadRight(Math.Max(0, tmpLength - 2)));
 									}
 								}
 								else
