@@ -687,7 +687,25 @@ namespace VaultClientOperationsLib
 					return;
 				}
 				
-				coll.Add(this);
+				foreach(Regex regex in regexList)
+				{
+					if (regex.Match(this.Name).Success)
+					{
+						coll.Add(this);
+						break;
+					}
+				}
+
+				if(recursive)
+				{
+					lock (_folders.SyncRoot)
+					{
+						foreach (VaultClientFolder f in _folders)
+						{
+							f.GetFoldersByRegex(ref coll, regexList, recursive, nvcCloaks, descendLabels);
+						}
+					}
+				}
 			}
 		}
 
