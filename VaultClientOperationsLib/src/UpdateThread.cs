@@ -249,14 +249,14 @@ namespace VaultClientOperationsLib
 		/// </summary>
 		internal void Stop()
 		{
-			lock(_stop)
+			lock(_commandQueue)
 			{
-				// Stop worker thread
-				_stop = true;
-				lock(_commandQueue)
+				// Stop worker thread. The queue is locked before the flag, in the worker's order.
+				lock(_stop)
 				{
-					Monitor.PulseAll(_commandQueue);
+					_stop = true;
 				}
+				Monitor.PulseAll(_commandQueue);
 			}
 		}
 
