@@ -631,9 +631,9 @@ namespace DalteNex.Util.DataStore
 				if (Char.IsLetterOrDigit (c)) {
 					retval.Append (c);
 				} else {
-					// The character is cast to a byte, so only the low 8 bits are kept; e.g. a
-					// space becomes "-20".
-					retval.Append (String.Format ("-{0,2:x}", (byte) c));
+					// e.g. a space becomes "-20"; a character above code 255 takes four hex
+					// digits behind "--", e.g. "\u20ac" becomes "--20ac".
+					retval.Append (String.Format (c > 0xff ? "--{0:x4}" : "-{0,2:x}", (int) c));
 				}
 			}
 		 	return retval.ToString ();
@@ -650,10 +650,11 @@ namespace DalteNex.Util.DataStore
 			int i = 0;
 			while (i < str.Length) {
 				if (str[i] == '-') {
-					// Each "-" must be followed by exactly two hex digits, as EscapePageName
-					// writes them; a "-" near the end of the string makes Substring throw.
-					retval.Append ((char) int.Parse (str.Substring (i + 1, 2), NumberStyles.HexNumber));
-					i += 3;
+					// Each "-" must be followed by exactly two hex digits, or by "-" and four,
+					// as EscapePageName writes them; a "-" near the end of the string throws.
+					bool wide = str[i + 1] == '-';
+					retval.Append ((char) int.Parse (wide ? str.Substring (i + 2, 4) : str.Substring (i + 1, 2), NumberStyles.HexNumber));
+					i += wide ? 6 : 3;
 				} else {
 					retval.Append (str[i++]);
 				}
